@@ -1,0 +1,154 @@
+using AngleSharp.Html.Dom;
+using Comic.Modols.Interface;
+using Comic.Modols.Modols;
+using EntityWorker.Core.Helper;
+using Rest.API.Translator;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Comic.Modols.Novel_Translator
+{
+    public class WuxiaworldCo_Translator : IDisposable
+    {
+        #region constants
+
+        private APIController<IWuxiaworldCo_Translator> _client = new APIController<IWuxiaworldCo_Translator>("https://www.wuxiaworld.co");
+        private const string BaseUrl = "https://www.wuxiaworld.co";
+        private const string MobileBaseUrl = "https://m.wuxiaworld.co";
+
+        #endregion constants
+
+        #region Properties
+
+        public static MangaGenre Genres;
+
+        #endregion Properties
+
+        public void Dispose()
+        {
+            _client.Dispose();
+        }
+
+        static WuxiaworldCo_Translator()
+        {
+            Genres = new MangaGenre();
+            Genres.Add("Fantasy", "fantasy");
+            Genres.Add("Xianxia", "xianxia");
+            Genres.Add("Romantic", "romantic");
+            Genres.Add("Historical", "historical");
+            Genres.Add("Sci-fi", "sci-fi");
+            Genres.Add("Game", "game");
+            Genres.Add("Top", "top");
+        }
+
+        public List<W_WorldData> Search(string quary, int pageNumber = 1)
+        {
+            var result = new List<W_WorldData>();
+            var url = $"{MobileBaseUrl}/SearchBook.aspx?keyword={quary}&page={pageNumber}";
+            var responce = _client.Execute(a => a.HtmlSearch(url));
+            var doc = Actions.ParseHtml(responce);
+            var divs = doc.QuerySelectorAll(".mybook > div");
+            if (divs == null) return result;
+            foreach (AngleSharp.Dom.IElement div in divs)
+            {
+                if (div.QuerySelector("a") == null) continue;
+                result.Add(new W_WorldData()
+                {
+                    Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + div.QuerySelector("a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                    Name = div.QuerySelector("a .title").TextContent.Trim(),
+                    QueryName = div.QuerySelector("a").GetAttribute("href").TrimEnd('/').TrimStart('/')
+                });
+            }
+            return result;
+        }
+
+        public List<W_WorldData> GenricSearch(string genric)
+        {
+            lock (Actions.Locker)
+            {
+                var url = $"https://www.wuxiaworld.co/{genric}/?";
+                var result = new List<W_WorldData>();
+                var responce = _client.Execute(x => x.Search(url));
+                var doc = Actions.ParseHtml(responce).GetElementById("newscontent") ?? Actions.ParseHtml(responce).GetElementsByClassName("novelslist2").FirstOrDefault();
+                var li = doc.GetElementsByTagName("li");
+                if (li == null) return result;
+                foreach (var anchor in li)
+                {
+                    if (anchor.QuerySelector(".s2 >a") == null) continue;
+                    result.Add(new W_WorldData()
+                    {
+                        Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                        Name = anchor.QuerySelector(".s2 >a").TextContent.Trim(),
+                        QueryName = anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
+                    });
+                }
+                return result;
+            }
+        }
+
+        public List<W_WorldData> GetChapterInfo(params string[] queryName)
+        {
+            lock (Actions.Locker)
+            {
+                var result = new List<W_WorldData>();
+                foreach (var id in queryName)
+                {
+                    var url = $"https://www.wuxiaworld.co/{id}/?";
+                    var responce = Actions.ParseHtml(_client.Execute(x => x.Info(url)));
+                    var box = responce.GetElementsByClassName("box_con").FirstOrDefault();
+                    var data = new W_WorldData()
+                    {
+                        Name = responce.QuerySelector("h1").TextContent.Replace("\t", "").Replace("\n", "").Trim(),
+                        Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + id + ".jpg",
+                        QueryName = id,
+                        Description = box.QuerySelector("#intro")?.InnerHtml,
+                        Chapters = queryName.Count() > 1 ? new List<Chapter>() : responce.QuerySelectorAll(".box_con dd a").Select(x => new Chapter()
+                        {
+                            Name = x.TextContent.Replace("\t", "").Replace("\n", "").Trim(),
+                            ChapterUrl = "https://www.wuxiaworld.co/" + id + "/" + x.GetAttribute("href"),
+                            Tranlsator = Translator.IWuxiaworldCo_Translator,
+                            Id = "https://www.wuxiaworld.co/" + id + "/" + x.GetAttribute("href"),
+                            ChapterNumber = MethodHelper.ConvertValue<decimal>(System.Text.RegularExpressions.Regex.Replace(x.TextContent, "[^0-9.]", ""))
+                        }).ToList()
+                    };
+                    data.Total_Chapters = data.Chapters.Count();
+                    result.Add(data);
+                }
+                return result;
+            }
+        }
+
+        public string GetChapterContent(string id)
+        {
+            var doc = Actions.ParseHtml(_client.Execute(x => x.GetChapterContent(id)));
+            return Actions.ClearStringSpace(doc.QuerySelector("#content").InnerHtml);
+        }
+
+        public int GetChapterCount(string id)
+        {
+            return GetChapterInfo(id).FirstOrDefault()?.Chapters.Count ?? 0;
+        }
+
+        public List<W_WorldData> Latest(int pageNumber = 1)
+        {
+            lock (Actions.Locker)
+            {
+                var result = new List<W_WorldData>();
+                var responce = _client.Execute(x => x.Latest());
+                var doc = Actions.ParseHtml(responce).GetElementById("newscontent").GetElementsByTagName("li");
+                if (doc == null) return result;
+                foreach (var div in doc)
+                {
+                    result.Add(new W_WorldData()
+                    {
+                        Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                        Name = div.QuerySelector(".s2 >a").TextContent.Trim(),
+                        QueryName = div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
+                    });
+                }
+                return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Linq;
+using System.Globalization;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace Comic.Viewer.Converter
+{
+    public class ListToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var l = value as List<string>;
+            return (parameter ?? "").ToString() + string.Join(" ", l.ToArray());
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

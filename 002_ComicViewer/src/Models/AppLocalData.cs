@@ -1,0 +1,20 @@
+using Comic.Modols;
+using Comic.Modols.Interface.API;
+using Comic.Modols.Modols;
+using Comic.Viewer.ViewModels;
+using Xamarin.Forms;
+
+namespace Comic.Viewer.Models
+{
+    public class AppLocalData 
+    {
+        public virtual bool HasReviewd { get; set; }
+
+        public DataStartCollections LocalSeries { get; }
+
+        public AppLocalData() 
+        {
+            LocalSeries = new DataStartCollections();
+        }
+    }
+}

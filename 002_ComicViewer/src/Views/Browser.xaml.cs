@@ -1,0 +1,162 @@
+using Comic.Modols;
+using Comic.Modols.Interface.API;
+using Comic.Modols.Modols;
+using Comic.Modols.Modols.DbLibrary;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Comic.Viewer.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Browser : ContentPage
+    {
+        private bool refreshUpdate = false;
+        private bool refreshSearch = false;
+
+        public Browser()
+        {
+            Helper.LoadValueConverters(this);
+            InitializeComponent();
+            Source.Items.Add("Choose Source");
+            Source.Items.Add("Source One");
+            Source.Items.Add("Source Two");
+            Source.Items.Add("Source Three");
+            Source.Items.Add("Source Four");
+            Source.Items.Add("Source Five");
+            tabHost.SelectedIndex = 0;
+
+            DataStore.AppSettings.OnLoginComplete = new Action<User, string>((user, error) =>
+            {
+                if (user == null)
+                    Device.BeginInvokeOnMainThread(() => DataStore.AppSettings.OnLoginClick());
+                else
+                    Device.BeginInvokeOnMainThread(() => Databind());
+            });
+            DataStore.AppSettings.OnLoginClick();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+        }
+
+        private void Databind()
+        {
+            continueReadGrid.BindingContext = DataStore.CurrentUserView;
+
+            if (DataStore.CurrentUserView.User.SourceSelector == Translator.MangaLib)
+                Source.SelectedIndex = 1;
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.Grouple)
+                Source.SelectedIndex = 2;
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.ReadManga)
+                Source.SelectedIndex = 3;
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.MintManga)
+                Source.SelectedIndex = 4;
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.JapTem)
+                Source.SelectedIndex = 5;
+            else
+                Source.SelectedIndex = 0;
+
+            if (DataStore.CurrentUserView.User.UserType != UserType.Premium)
+            {
+                Helper.CreateTimer(this, () =>
+                {
+                    Device.BeginInvokeOnMainThread(() => DataStore.AppSettings.RequestNewAdd());
+                }, 2000000, true);
+            }
+        }
+
+        private void Source_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (DataStore.CurrentUserView.User == null || Source.SelectedIndex == -1)
+                return;
+
+            Translator? translator = null;
+            if (Source.SelectedIndex == 1)
+                translator = Translator.MangaLib;
+            else if (Source.SelectedIndex == 2)
+                translator = Translator.Grouple;
+            else if (Source.SelectedIndex == 3)
+                translator = Translator.ReadManga;
+            else if (Source.SelectedIndex == 4)
+                translator = Translator.MintManga;
+            else if (Source.SelectedIndex == 5)
+                translator = Translator.JapTem;
+
+            if (translator != DataStore.CurrentUserView.User.SourceSelector)
+            {
+                refreshUpdate = true;
+                refreshSearch = true;
+                DataStore.CurrentUserView.User.SourceSelector = translator;
+                DataStore.Db.ExecuteAsync<User>(x => x.SaveUser(DataStore.CurrentUserView.User));
+            }
+
+            if (refreshUpdate || !ItemContainer.Children.Any())
+            {
+                ItemContainer.Children.Clear();
+                if (DataStore.CurrentUserView.User.SourceSelector != null)
+                    switch (DataStore.CurrentUserView.User.SourceSelector)
+                    {
+                        case Translator.MangaLib:
+                        case Translator.Grouple:
+                        case Translator.ReadManga:
+                        case Translator.MintManga:
+                        case Translator.JapTem:
+                            ItemContainer.Children.Add(Helper.GetView(DataStore.CurrentUserView.User.SourceSelector, XamlType.Update));
+                            if (!FavoritContainer.Children.Any())
+                                FavoritContainer.Children.Add(new Tabs.Shared.Favorit());
+                            break;
+                    }
+            }
+
+            if ((refreshSearch || !SearchContainer.Children.Any()))
+            {
+                SearchContainer.Children.Clear();
+                if (DataStore.CurrentUserView.User.SourceSelector != null)
+                    switch (DataStore.CurrentUserView.User.SourceSelector)
+                    {
+                        case Translator.MangaLib:
+                        case Translator.Grouple:
+                        case Translator.ReadManga:
+                        case Translator.MintManga:
+                        case Translator.JapTem:
+                            SearchContainer.Children.Add(Helper.GetView(DataStore.CurrentUserView.User.SourceSelector, XamlType.Search));
+                            break;
+                    }
+            }
+        }
+
+        private void tabHost_SelectedTabIndexChanged(object sender, SelectedPositionChangedEventArgs e)
+        {
+            Source_SelectedIndexChanged(null, null);
+            if (tabHost.SelectedIndex == 2)
+                refreshSearch = false;
+            else if (tabHost.SelectedIndex == 0)
+                refreshUpdate = false;
+        }
+
+        private void btnContinueRead_Clicked(object sender, EventArgs e)
+        {
+            DataStore.AppSettings.Loading(true);
+            Task.Run(() =>
+            {
+                W_WorldData model = Helper.GetWrapper(DataStore.CurrentUserView.LastReadRead.Serie.Translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
+                Tabs.Shared.ReadChapter reader = new Tabs.Shared.ReadChapter(model, DataStore.CurrentUserView.LastReadRead.Serie.Translator, null);
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(reader);
+                    DataStore.AppSettings.Loading(false);
+                });
+            });
+        }
+
+        private void btnCoins_Clicked(object sender, EventArgs e)
+        {
+            DataStore.AppSettings.RequestReward();
+        }
+    }
+}

@@ -1,0 +1,143 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Comic.Modols;
+using Comic.Modols.Modols;
+using Comic.Modols.Modols.DbLibrary;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Comic.Modols.Attributes;
+using Xamarin.Forms.Internals;
+using Comic.Modols.Modols.Linked.Models;
+using Rest.API.Comic.Wrapper;
+using Comic.Modols.Modols.Linked;
+using Comic.Modols.Translat;
+using Comic.Modols.Models.Settings;
+using Comic.Modols.Support;
+using Comic.Modols.Models.Device;
+using Comic.Viewer.Controllers;
+
+namespace Comic.Viewer.Views.Tabs.Shared
+{
+    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    [XamlView(XamlType.Shared, new Modols.Translator[] { Modols.Translator.Manga, Modols.Translator.Comic, Modols.Translator.Manhua, Modols.Translator.Manhwa })]
+    public partial class BoxItems : ContentView
+    {
+        public string Header
+        {
+            get => lblHeader.Text;
+            set
+            {
+                lblHeader.Text = value;
+                lblHeader.IsVisible = !String.IsNullOrWhiteSpace(lblHeader.Text);
+            }
+        }
+
+        private Modols.Translator _translator;
+        private int _pageNumber = 1;
+        public BoxItems(Modols.Translator translator)
+        {
+            _translator = translator;
+            Helper.LoadValueConverters(this);
+            InitializeComponent();
+
+            loader.IsVisible = true;
+            DataStore.AppSettings.Loading(true);
+
+            Task.Run(async () =>
+            {
+                if (!DataStore.AppLocalData.LocalSeries.GetItems(translator).Any())
+                {
+                    DataStore.AppLocalData.LocalSeries.Load(_translator, Helper.GetWrapper(_translator).GetComic());
+                }
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    loader.IsVisible = false;
+                    DataStore.AppSettings.Loading(false);
+                });
+            });
+
+            dataGrid.ItemsSource = DataStore.AppLocalData.LocalSeries.GetItems(_translator);
+            dataGrid.OnLastItemViewd += (o, e) =>
+            {
+                loader.IsVisible = true;
+                Helper.CreateTimer(this, () =>
+                {
+                    _pageNumber++;
+                    Helper.GetWrapper(translator).Latest(1)
+                        .ForEach((x) => { DataStore.AppLocalData.LocalSeries.Add(_translator, x); });
+
+                    Device.BeginInvokeOnMainThread(() => { loader.IsVisible = false; });
+                }, 1000);
+            };
+        }
+
+        private void DataGrid_SelectedItemChanged(object sender, EventArgs e)
+        {
+            var header = dataGrid.SelectedItem as Modols.Modols.W_WorldData;
+            loader.IsVisible = true;
+
+            Helper.CreateTimer(this, () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new Detalj(header, _translator));
+                    loader.IsVisible = false;
+                    Helper.ClearTimer(this);
+                });
+            }, 500);
+        }
+
+        void CustomButton_Clicked(System.Object sender, System.EventArgs e)
+        {
+        }
+
+        private void ClickableWebView_Clicked(object sender, ClickEventArgs e)
+        {
+            Modols.Modols.W_WorldData header = ((sender as ClickableWebView).Parent as Grid).BindingContext as Modols.Modols.W_WorldData;
+            loader.IsVisible = true;
+
+            Helper.CreateTimer(this, () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new Detalj(header, _translator));
+                    loader.IsVisible = false;
+                    Helper.ClearTimer(this);
+                });
+            }, 500);
+        }
+
+        private void btnContinueRead_Clicked(object sender, EventArgs e)
+        {
+            loader.IsVisible = true;
+            Task.Run(async () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    var d = Helper.GetWrapper(_translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
+                    Navigation.PushAsync(new ReadChapter(d, _translator));
+                    loader.IsVisible = false;
+                });
+            });
+        }
+
+        private void ClickableHtmlLabel_OnClicked(ClickableHtmlLabel obj)
+        {
+            var header = (obj).BindingContext as Modols.Modols.W_WorldData;
+            loader.IsVisible = true;
+
+            Helper.CreateTimer(this, () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new Detalj(header, _translator));
+
+                    loader.IsVisible = false;
+                    Helper.ClearTimer(this);
+                });
+            }, 500);
+        }
+    }
+}

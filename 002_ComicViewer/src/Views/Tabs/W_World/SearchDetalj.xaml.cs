@@ -1,0 +1,82 @@
+using Comic.Modols;
+using Comic.Viewer.Controllers;
+using Comic.Viewer.ViewModels;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Comic.Viewer.Views.Tabs.W_World
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SearchDetalj : ContentView
+    {
+        Comic.Viewer.ViewModels.NovelSearchModuleView item;
+        Modols.Translator _translator;
+        public SearchDetalj(Modols.Translator translator)
+        {
+            _translator = translator;
+            Helper.LoadValueConverters(this);
+            InitializeComponent();
+            Task.Run(async () =>
+            {
+                while (DataStore.CurrentUserView.User == null) { Thread.Sleep(200); }
+                item = new NovelSearchModuleView(_translator);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    BindingContext = item;
+                    container.Children.Add(item, 0, 0);
+                    dataGrid.ItemsSource = item.SearchResult;
+                });
+            });
+        }
+
+        private void TxtSearch_QuerySubmitted(object sender, dotMorten.Xamarin.Forms.AutoSuggestBoxQuerySubmittedEventArgs e)
+        {
+
+        }
+
+        private void GridTextSearch_SelectedItemChanged(object sender, EventArgs e)
+        {
+            item.IsVisible = true;
+            Task.Run(async () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Comic.Modols.Modols.W_WorldData i = gridTextSearch.SelectedItem as Comic.Modols.Modols.W_WorldData;
+                    Navigation.PushAsync(new Shared.Detalj(i, _translator));
+                    item.IsVisible = false;
+                });
+            });
+        }
+
+        private void DataGrid_SelectedItemChanged(object sender, EventArgs e)
+        {
+            var x = (sender as PagedCollectionView).SelectedItem as Comic.Modols.Modols.W_WorldData;
+            item.IsVisible = true;
+            Task.Run(async () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new Shared.Detalj(x, _translator));
+                    item.IsVisible = false;
+                });
+            });
+        }
+
+        private void ClickableHtmlLabel_OnClicked(ClickableHtmlLabel obj)
+        {
+            var x = obj.BindingContext as Comic.Modols.Modols.W_WorldData;
+            item.IsVisible = true;
+            Task.Run(async () =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new Shared.Detalj(x, _translator));
+                    item.IsVisible = false;
+                });
+            });
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Support.V4.App;
+using Comic.Viewer.ViewModels;
+using EntityWorker.Core.Helper;
+using Comic.Modols;
+using Comic.Modols.Extensions;
+using Rest.API.Communication;
+using Comic.Modols.Modols.DbLibrary;
+using Comic.Modols.Interface.WordService;
+using Comic.Modols.Modols;
+using Xamarin.Forms.Internals;
+using System.Linq.Expressions;
+using Rest.API.Translator;
+using Comic.Modols.Interface.API;
+using Comic.Viewer.Droid.Helper;
+using System.Threading.Tasks;
+
+namespace Comic.Viewer.Droid.Services
+{
+    [Service(IsolatedProcess = false, Label = "ComicViewer.ChapterNotifier.Service")]
+    public class ChapterNotifier : Service
+    {
+        private bool Started;
+        public override IBinder OnBind(Intent intent)
+        {
+            return null;
+        }
+        public async Task ReadFavorit(Intent intent)
+        {
+            var notificationHelper = new NotificationHelper(MainActivity.CurrentActivity);
+            await Task.Delay(600000);
+            while (true)
+            {
+                while (DataStore.CurrentUserView.User == null)
+                {
+                    await Task.Delay(1000);
+                }
+                var database = DataStore.Db.Execute(x => x.GetFavorits());
+                foreach (Serie favorit in database)
+                {
+                    var update = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, true);
+                    string message = "";
+                    if (update.NewChapters > 0)
+                    {
+                        message += $"Has {update.NewChapters} new chapter";
+                        int notificationId1 = Comic.Viewer.Helper.GetRandomId();
+                        var resultPendingIntent = PendingIntent.GetActivity(MainActivity.CurrentActivity, notificationId1, intent, PendingIntentFlags.Immutable);
+                        var nbuilder = notificationHelper.GetNotification1(favorit.SerieName, message, resultPendingIntent);
+                        notificationHelper.Notify(notificationId1, nbuilder);
+                        DataStore.Db.Execute(x => x.UpdateChapter(update.Serie));
+                        foreach (var serie in DataStore.AppLocalData.LocalSeries.FavoritNovels)
+                        {
+                            if (update.Serie.Id == serie.Serie.Id)
+                            {
+                                serie.CurrentProgress = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, false);
+                            }
+                        }
+                    }
+                }
+                await Task.Delay(18000000);
+            }
+        }
+
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+
+            if (Started)
+            {
+                return StartCommandResult.Sticky;
+            }
+            Started = true;
+            intent.AddFlags(ActivityFlags.ClearTop);
+            var notificationHelper = new NotificationHelper(MainActivity.CurrentActivity);
+            int notificationId = Comic.Viewer.Helper.GetRandomId();
+            var intent1 = PendingIntent.GetActivity(MainActivity.CurrentActivity, notificationId, intent, PendingIntentFlags.Immutable);
+            var nbuilder = notificationHelper.GetNotification1(GetString(Resource.String.app_name), "Service Started", intent1);
+            if ((int)Build.VERSION.SdkInt >= 26)
+            {
+                this.StartForeground(notificationId, nbuilder.Build());
+            }
+            Task.Run(async () => ReadFavorit(intent));
+            return StartCommandResult.Sticky;
+        }
+    }
+}
