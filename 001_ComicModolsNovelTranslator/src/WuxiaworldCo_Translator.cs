@@ -13,9 +13,9 @@ namespace Comic.Modols.Novel_Translator
     {
         #region constants
 
-        private APIController<IWuxiaworldCo_Translator> _client = new APIController<IWuxiaworldCo_Translator>("https://www.wuxiaworld.co");
-        private const string BaseUrl = "https://www.wuxiaworld.co";
-        private const string MobileBaseUrl = "https://m.wuxiaworld.co";
+        private APIController<IWuxiaworldCo_Translator> _client = new APIController<IWuxiaworldCo_Translator>(BaseUrl);
+        private static readonly string BaseUrl = Environment.GetEnvironmentVariable("WUXIAWORLDCO_URL") ?? "https://www.wuxiaworld.co";
+        private static readonly string MobileBaseUrl = Environment.GetEnvironmentVariable("WUXIAWORLDCO_MOBILE_URL") ?? "https://m.wuxiaworld.co";
 
         #endregion constants
 
@@ -55,7 +55,7 @@ namespace Comic.Modols.Novel_Translator
                 if (div.QuerySelector("a") == null) continue;
                 result.Add(new W_WorldData()
                 {
-                    Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + div.QuerySelector("a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                    Cover = BaseUrl + "/BookFiles/BookImages/" + div.QuerySelector("a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
                     Name = div.QuerySelector("a .title").TextContent.Trim(),
                     QueryName = div.QuerySelector("a").GetAttribute("href").TrimEnd('/').TrimStart('/')
                 });
@@ -67,7 +67,7 @@ namespace Comic.Modols.Novel_Translator
         {
             lock (Actions.Locker)
             {
-                var url = $"https://www.wuxiaworld.co/{genric}/?";
+                var url = $"{BaseUrl}/{genric}/?";
                 var result = new List<W_WorldData>();
                 var responce = _client.Execute(x => x.Search(url));
                 var doc = Actions.ParseHtml(responce).GetElementById("newscontent") ?? Actions.ParseHtml(responce).GetElementsByClassName("novelslist2").FirstOrDefault();
@@ -78,7 +78,7 @@ namespace Comic.Modols.Novel_Translator
                     if (anchor.QuerySelector(".s2 >a") == null) continue;
                     result.Add(new W_WorldData()
                     {
-                        Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                        Cover = BaseUrl + "/BookFiles/BookImages/" + anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
                         Name = anchor.QuerySelector(".s2 >a").TextContent.Trim(),
                         QueryName = anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
                     });
@@ -94,21 +94,21 @@ namespace Comic.Modols.Novel_Translator
                 var result = new List<W_WorldData>();
                 foreach (var id in queryName)
                 {
-                    var url = $"https://www.wuxiaworld.co/{id}/?";
+                    var url = $"{BaseUrl}/{id}/?";
                     var responce = Actions.ParseHtml(_client.Execute(x => x.Info(url)));
                     var box = responce.GetElementsByClassName("box_con").FirstOrDefault();
                     var data = new W_WorldData()
                     {
                         Name = responce.QuerySelector("h1").TextContent.Replace("\t", "").Replace("\n", "").Trim(),
-                        Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + id + ".jpg",
+                        Cover = BaseUrl + "/BookFiles/BookImages/" + id + ".jpg",
                         QueryName = id,
                         Description = box.QuerySelector("#intro")?.InnerHtml,
                         Chapters = queryName.Count() > 1 ? new List<Chapter>() : responce.QuerySelectorAll(".box_con dd a").Select(x => new Chapter()
                         {
                             Name = x.TextContent.Replace("\t", "").Replace("\n", "").Trim(),
-                            ChapterUrl = "https://www.wuxiaworld.co/" + id + "/" + x.GetAttribute("href"),
-                            Tranlsator = Translator.IWuxiaworldCo_Translator,
-                            Id = "https://www.wuxiaworld.co/" + id + "/" + x.GetAttribute("href"),
+                            ChapterUrl = BaseUrl + "/" + id + "/" + x.GetAttribute("href"),
+                            Tranlsator = Translator.NoveLive,
+                            Id = BaseUrl + "/" + id + "/" + x.GetAttribute("href"),
                             ChapterNumber = MethodHelper.ConvertValue<decimal>(System.Text.RegularExpressions.Regex.Replace(x.TextContent, "[^0-9.]", ""))
                         }).ToList()
                     };
@@ -142,7 +142,7 @@ namespace Comic.Modols.Novel_Translator
                 {
                     result.Add(new W_WorldData()
                     {
-                        Cover = "https://www.wuxiaworld.co/BookFiles/BookImages/" + div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                        Cover = BaseUrl + "/BookFiles/BookImages/" + div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
                         Name = div.QuerySelector(".s2 >a").TextContent.Trim(),
                         QueryName = div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
                     });
