@@ -163,7 +163,7 @@ namespace Comic.Viewer.Droid
                 var account = result.SignInAccount;
                 var photoUrl = account.PhotoUrl?.ToString();
 
-                var user = DataStore.Db.Execute(x => x.Authenticate(account.Email, ""));
+                var user = DataStore.Db.Execute(x => x.Authenticate(account.Email, photoUrl));
                 DataStore.CurrentUserView.Load(user);
                 OnLoginComplete?.Invoke(user, string.Empty);
             }

@@ -1,13 +1,16 @@
 using System;
 
-namespace Comic.Modols.Attributes
+namespace Comic.Modols
 {
     public enum XamlType
     {
         Update,
         Search
     }
+}
 
+namespace Comic.Modols.Attributes
+{
     /// <summary>
     /// The view that shows the given sources' latest novels (Update) or their search (Search).
     /// </summary>

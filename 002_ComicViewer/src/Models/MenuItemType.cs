@@ -1,4 +1,3 @@
-using Comic.Models;
 using Comic.Viewer.ViewModels;
 using Xamarin.Forms;
 

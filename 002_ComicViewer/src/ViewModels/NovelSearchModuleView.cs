@@ -121,7 +121,7 @@ namespace Comic.Viewer.ViewModels
           SearchTags = SearchTags.Where(x => x.IsChecked).Select(x =>(W_WorldTags) Enum.Parse(typeof(W_WorldTags),x.Text)).ToList(),
           Genres = string.IsNullOrEmpty(Text)?Genres.Where(x => x.IsChecked).Select(x => x.Name).ToList():new List<string>(),
           Active = act,
-          SearchFor = translator == Translator.WuxiaWorld? null : Text
+          SearchFor = translator == Translator.ReadLightNovel? null : Text
         };
 
         // The request runs off the UI thread. Result changes are posted back to the main thread
@@ -265,7 +265,7 @@ namespace Comic.Viewer.ViewModels
          module.PageNumber = 1;
          module.IsVisible = true;
          // WuxiaWorld shows autocomplete suggestions instead of running a search.
-         if (module._translator == Translator.WuxiaWorld)
+         if (module._translator == Translator.ReadLightNovel)
          {
            var data = DataStore.Wuxiaworld.Execute(x => x.AutoFill(module.Text));
            Device.BeginInvokeOnMainThread(() =>

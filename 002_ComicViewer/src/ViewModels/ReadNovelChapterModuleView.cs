@@ -2,7 +2,6 @@ using Comic.Modols.Interface.API;
 using Comic.Modols.Modols;
 using Comic.Modols.Modols.DbLibrary;
 using Comic.Viewer.Controllers;
-using Comic.Viewer.UI.View;
 using EntityWorker.Core.Helper;
 using FastDeepCloner;
 using System;
@@ -10,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Comic.Viewer.UI.Models;
 using System.Linq;
 using Comic.Modols;
 

@@ -47,15 +47,15 @@ namespace Comic.Viewer.Views
         {
             continueReadGrid.BindingContext = DataStore.CurrentUserView;
 
-            if (DataStore.CurrentUserView.User.SourceSelector == Translator.MangaLib)
+            if (DataStore.CurrentUserView.User.SourceSelector == Translator.BoxNovelDotCom)
                 Source.SelectedIndex = 1;
-            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.Grouple)
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.NoveLive)
                 Source.SelectedIndex = 2;
-            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.ReadManga)
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.NovelOver)
                 Source.SelectedIndex = 3;
-            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.MintManga)
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.ReadLightNovel)
                 Source.SelectedIndex = 4;
-            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.JapTem)
+            else if (DataStore.CurrentUserView.User.SourceSelector == Translator.FullNovelTranslator)
                 Source.SelectedIndex = 5;
             else
                 Source.SelectedIndex = 0;
@@ -76,15 +76,15 @@ namespace Comic.Viewer.Views
 
             Translator? translator = null;
             if (Source.SelectedIndex == 1)
-                translator = Translator.MangaLib;
+                translator = Translator.BoxNovelDotCom;
             else if (Source.SelectedIndex == 2)
-                translator = Translator.Grouple;
+                translator = Translator.NoveLive;
             else if (Source.SelectedIndex == 3)
-                translator = Translator.ReadManga;
+                translator = Translator.NovelOver;
             else if (Source.SelectedIndex == 4)
-                translator = Translator.MintManga;
+                translator = Translator.ReadLightNovel;
             else if (Source.SelectedIndex == 5)
-                translator = Translator.JapTem;
+                translator = Translator.FullNovelTranslator;
 
             if (translator != DataStore.CurrentUserView.User.SourceSelector)
             {
@@ -100,11 +100,11 @@ namespace Comic.Viewer.Views
                 if (DataStore.CurrentUserView.User.SourceSelector != null)
                     switch (DataStore.CurrentUserView.User.SourceSelector)
                     {
-                        case Translator.MangaLib:
-                        case Translator.Grouple:
-                        case Translator.ReadManga:
-                        case Translator.MintManga:
-                        case Translator.JapTem:
+                        case Translator.BoxNovelDotCom:
+                        case Translator.NoveLive:
+                        case Translator.NovelOver:
+                        case Translator.ReadLightNovel:
+                        case Translator.FullNovelTranslator:
                             ItemContainer.Children.Add(Helper.GetView(DataStore.CurrentUserView.User.SourceSelector, XamlType.Update));
                             if (!FavoritContainer.Children.Any())
                                 FavoritContainer.Children.Add(new Tabs.Shared.Favorit());
@@ -118,11 +118,11 @@ namespace Comic.Viewer.Views
                 if (DataStore.CurrentUserView.User.SourceSelector != null)
                     switch (DataStore.CurrentUserView.User.SourceSelector)
                     {
-                        case Translator.MangaLib:
-                        case Translator.Grouple:
-                        case Translator.ReadManga:
-                        case Translator.MintManga:
-                        case Translator.JapTem:
+                        case Translator.BoxNovelDotCom:
+                        case Translator.NoveLive:
+                        case Translator.NovelOver:
+                        case Translator.ReadLightNovel:
+                        case Translator.FullNovelTranslator:
                             SearchContainer.Children.Add(Helper.GetView(DataStore.CurrentUserView.User.SourceSelector, XamlType.Search));
                             break;
                     }

@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FastDeepCloner;
-using Sharpnado.Presentation.Forms.Effects;
-using Sharpnado.Presentation.Forms;
 using Xamarin.Forms.Internals;
 using Comic.Viewer.Controllers;
 

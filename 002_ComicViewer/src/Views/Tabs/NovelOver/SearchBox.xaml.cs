@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Comic.Viewer.Views.Tabs.NovelOver
 {
-    [XamlView(XamlType.View, Translator.En, Translator.Fr, Translator.Jp, Translator.Kr)]
+    [XamlView(XamlType.Search, Translator.BoxNovelDotCom, Translator.NoveLive, Translator.NovelOver, Translator.FullNovelTranslator)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchBox : ContentView
     {

@@ -8,19 +8,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Comic.Modols.Attributes;
 using Xamarin.Forms.Internals;
-using Comic.Modols.Modols.Linked.Models;
-using Rest.API.Comic.Wrapper;
-using Comic.Modols.Modols.Linked;
-using Comic.Modols.Translat;
-using Comic.Modols.Models.Settings;
-using Comic.Modols.Support;
-using Comic.Modols.Models.Device;
 using Comic.Viewer.Controllers;
 
 namespace Comic.Viewer.Views.Tabs.Shared
 {
     [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
-    [XamlView(XamlType.Shared, new Modols.Translator[] { Modols.Translator.Manga, Modols.Translator.Comic, Modols.Translator.Manhua, Modols.Translator.Manhwa })]
+    [XamlView(XamlType.Update, new Modols.Translator[] { Modols.Translator.BoxNovelDotCom, Modols.Translator.NoveLive, Modols.Translator.NovelOver, Modols.Translator.FullNovelTranslator })]
     public partial class BoxItems : ContentView
     {
         public string Header
@@ -65,7 +58,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
                 Helper.CreateTimer(this, () =>
                 {
                     _pageNumber++;
-                    Helper.GetWrapper(translator).Latest(1)
+                    Helper.GetWrapper(translator).Latest(_pageNumber)
                         .ForEach((x) => { DataStore.AppLocalData.LocalSeries.Add(_translator, x); });
 
                     Device.BeginInvokeOnMainThread(() => { loader.IsVisible = false; });

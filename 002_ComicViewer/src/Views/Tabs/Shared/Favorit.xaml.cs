@@ -22,7 +22,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
             {
                 if (!DataStore.AppLocalData.LocalSeries.FavoritNovels.Any())
                 {
-                    DataStore.AppLocalData.LocalSeries.LoadFavorits(Helper.GetWrapper(Modols.Translator.MangaEden).GetFavoritUpdates());
+                    DataStore.AppLocalData.LocalSeries.LoadFavorits(Helper.GetWrapper(Modols.Translator.BoxNovelDotCom).GetFavoritUpdates());
                 }
                 Device.BeginInvokeOnMainThread(() => loader.IsVisible = false);
             });

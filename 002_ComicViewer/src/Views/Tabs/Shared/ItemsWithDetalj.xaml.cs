@@ -1,4 +1,5 @@
 using Comic.Modols;
+using Comic.Modols.Attributes;
 using Comic.Modols.Interface.API;
 using Comic.Modols.Modols;
 using Comic.Modols.Modols.DbLibrary;
@@ -12,6 +13,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Comic.Viewer.Views.Tabs.Shared
 {
+    [XamlView(XamlType.Update, Translator.ReadLightNovel)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ItemsWithDetalj : ContentView
     {

@@ -1,4 +1,5 @@
 using Comic.Modols;
+using Comic.Modols.Attributes;
 using Comic.Viewer.Controllers;
 using Comic.Viewer.ViewModels;
 using System;
@@ -9,6 +10,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Comic.Viewer.Views.Tabs.W_World
 {
+    [XamlView(XamlType.Search, Translator.ReadLightNovel)]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchDetalj : ContentView
     {
