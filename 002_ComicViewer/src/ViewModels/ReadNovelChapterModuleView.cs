@@ -91,7 +91,7 @@ namespace Comic.Viewer.ViewModels
         private static readonly BindableProperty W_WorldDataProperty = BindableProperty.Create("W_WorldData", typeof(Modols.Modols.W_WorldData), typeof(ReadNovelChapterModuleView), null);
         private static readonly BindableProperty BackColorProperty = BindableProperty.Create("BackColor", typeof(string), typeof(ReadNovelChapterModuleView), "White", propertyChanging: BackColorPropertyChanged);
         private static readonly BindableProperty CurrentChapterIndexProperty = BindableProperty.Create("CurrentChapterIndex", typeof(int), typeof(ReadNovelChapterModuleView), -1, propertyChanged: CurrentChapterIndexPropertyChanged);
-        private static readonly BindableProperty ProgressProperty = BindableProperty.Create("Progress", typeof(double), typeof(ReadNovelChapterModuleView), null, propertyChanging: ProgressPropertyChanged);
+        private static readonly BindableProperty ProgressProperty = BindableProperty.Create("Progress", typeof(double), typeof(ReadNovelChapterModuleView), null, propertyChanged: ProgressPropertyChanged);
         private static readonly BindableProperty ProgressStringProperty = BindableProperty.Create("ProgressString", typeof(string), typeof(ReadNovelChapterModuleView));
         private static readonly BindableProperty NativeScaleProperty = BindableProperty.Create("NativeScale", typeof(double), typeof(ReadNovelChapterModuleView), 20d, propertyChanging: NativeScalePropertyChanged);
         private static readonly BindableProperty CurrentChapterProperty = BindableProperty.Create("CurrentChapter", typeof(Chapter), typeof(ReadNovelChapterModuleView), null);
