@@ -11,6 +11,18 @@ namespace Comic.Viewer.Droid {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
 	public partial class Resource {
 		
+		public partial class String {
+			
+			static String() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private String() {
+			}
+			
+			public const int app_name = 2131623963;
+		}
+		
 		public partial class Styleable {
 			static Styleable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

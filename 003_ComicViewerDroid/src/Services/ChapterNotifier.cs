@@ -5,10 +5,7 @@ using Android.Support.V4.App;
 using Comic.Viewer.ViewModels;
 using EntityWorker.Core.Helper;
 using Comic.Modols;
-using Comic.Modols.Extensions;
-using Rest.API.Communication;
 using Comic.Modols.Modols.DbLibrary;
-using Comic.Modols.Interface.WordService;
 using Comic.Modols.Modols;
 using Xamarin.Forms.Internals;
 using System.Linq.Expressions;
@@ -20,7 +17,7 @@ using System.Threading.Tasks;
 namespace Comic.Viewer.Droid.Services
 {
     [Service(IsolatedProcess = false, Label = "ComicViewer.ChapterNotifier.Service")]
-    public class ChapterNotifier : Service
+    public class ChapterNotifier : Android.App.Service
     {
         private bool Started;
         public override IBinder OnBind(Intent intent)
