@@ -238,16 +238,24 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         /// <summary>
-        /// Puts the app's MainPage on the screen (again whenever it changes) and starts the app.
+        /// Puts the app's MainPage on the screen (again whenever it changes) and starts the app. As the
+        /// flyout's drawer does, the back button closes an open flyout.
         /// </summary>
         protected void LoadApplication(Application application)
         {
             void Show()
             {
                 if (application.MainPage is FlyoutPage flyout)
+                {
                     ((IFlyoutPageController)flyout).FlyoutBounds = ((IFlyoutPageController)flyout).DetailBounds = Forms.Screen;
+                    flyout.BackButtonPressed -= CloseFlyout;
+                    flyout.BackButtonPressed += CloseFlyout;
+                }
                 application.MainPage?.Layout(Forms.Screen);
             }
+            // Each element on the screen has a renderer, so Forms lays it out.
+            application.DescendantAdded += (sender, e) => Render(e.Element);
+            Render(application);
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
@@ -255,6 +263,23 @@ namespace Xamarin.Forms.Platform.Android
             };
             Show();
             application.SendStart();
+        }
+
+        /// <summary>As renderers are made: the whole new part at once, so it is laid out only when complete.</summary>
+        private static void Render(Element element)
+        {
+            foreach (var visual in element.Descendants().Reverse().Append(element).OfType<VisualElement>())
+                visual.IsPlatformEnabled = true;
+        }
+
+        private static void CloseFlyout(object sender, BackButtonPressedEventArgs e)
+        {
+            var flyout = (FlyoutPage)sender;
+            if (flyout.IsPresented)
+            {
+                flyout.IsPresented = false;
+                e.Handled = true;
+            }
         }
     }
 }

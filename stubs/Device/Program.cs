@@ -4,7 +4,8 @@
 //
 // A screen is printed once the main thread has been idle for 300 ms (with no HTTP request of the app in
 // flight) and its text differs from the last one printed. The next line of input is taken once the screen
-// has also stayed the same for a second, as a user acts on what they see.
+// has also stayed the same for a second, as a user acts on what they see. Once input has ended, the device
+// stops when the screen has stayed the same for three seconds.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -31,6 +32,7 @@ namespace Phone
     {
         private static readonly TimeSpan Idle = TimeSpan.FromMilliseconds(300);
         private static readonly TimeSpan Settled = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan Ended = TimeSpan.FromSeconds(3);
         private static readonly BlockingCollection<string> Input = new BlockingCollection<string>();
         private static readonly Stopwatch SinceChange = Stopwatch.StartNew();
         private static int _httpInFlight;
@@ -93,7 +95,7 @@ namespace Phone
             if (SinceChange.Elapsed < Settled)
                 return true;
             if (!Input.TryTake(out var line))
-                return !Input.IsCompleted;
+                return !Input.IsCompleted || SinceChange.Elapsed < Ended;
             SinceChange.Restart();
             try
             {
