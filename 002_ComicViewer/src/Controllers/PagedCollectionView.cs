@@ -67,6 +67,9 @@ namespace Comic.Viewer.Controllers {
                     {
                         (value as INotifyCollectionChanged).CollectionChanged += (s, e) =>
                         {
+                            // A clear, remove or replace within the wait rebuilds the view even when
+                            // the collection ends up larger.
+                            if (e.Action != NotifyCollectionChangedAction.Add) ItemSourceCount = Int32.MaxValue;
                             Helper.CreateTimer(this, () =>
                             {
                                 Device.BeginInvokeOnMainThread(() =>
