@@ -83,7 +83,7 @@ namespace Comic.Tests
             Assert.DoesNotContain("reader: Flour", poor.Screen);
             poor.Tap("Watch Video and earn 10 coins");
             poor.WaitForLine("[ad] reward video watched: 10 coins");
-            poor.WaitFor("reader: ");
+            poor.WaitFor("Chapter 1: Flour Over Fate");
             Assert.Equal(9, Api.As("coins@test").Execute(x => x.Authenticate("coins@test", "")).DownloadCoins);
         }
 
