@@ -44,12 +44,12 @@ namespace Comic.Tests
         private static User Stored() => Api.As("platform@test").Execute(x => x.Authenticate("platform@test", ""));
 
         [Fact]
-        public void PlatformCalls_OfSettings()
+        public async Task PlatformCalls_OfSettings()
         {
             var settings = DataStore.AppSettings;
             Assert.True(settings.IsOnline());
             Assert.False(settings.CheckPermission());
-            Assert.True(settings.ValidateStoragePermission().Result);
+            Assert.True(await settings.ValidateStoragePermission());
             Assert.True(settings.CheckPermission());
 
             settings.Loading(true);

@@ -40,7 +40,7 @@ namespace Comic.Tests
             {
                 WaitForLine("sign in: account?");
                 Send(account);
-                WaitFor("Source");
+                WaitFor("image: coins\nlabel: ");
             }
         }
 
