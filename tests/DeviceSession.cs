@@ -63,8 +63,11 @@ namespace Comic.Tests
             _device.StandardInput.WriteLine(line);
         }
 
-        /// <summary>Waits until the last screen holds the text, and returns it.</summary>
-        public string WaitFor(string text, int seconds = 60) => Wait(() => Screen.Contains(text) ? Screen : null, text, seconds);
+        /// <summary>Waits until the last screen holds each of the texts, and returns it.</summary>
+        public string WaitFor(params string[] texts) => Wait(() => texts.All(Screen.Contains) ? Screen : null, string.Join("', '", texts), 60);
+
+        /// <summary>Waits until the last screen matches the pattern, and returns it.</summary>
+        public string WaitForMatch(string pattern) => Wait(() => Regex.IsMatch(Screen, pattern) ? Screen : null, pattern, 60);
 
         /// <summary>Waits until a line holding the text is printed after the last input, and returns it.</summary>
         public string WaitForLine(string text, int seconds = 60) =>

@@ -16,7 +16,7 @@ namespace Comic.Tests
             device.WaitForLine("[toast] An error occured");
             device.WaitForLine("sign in: account?");
             device.Send("signin@test");
-            Assert.Contains("label: 10", device.WaitFor("picker: Choose Source"));
+            device.WaitFor("picker: Choose Source", "label: 10");
         }
 
         [Fact]
@@ -29,7 +29,7 @@ namespace Comic.Tests
             }
             Assert.Equal(Translator.NovelOver, Api.As("source@test").Execute(x => x.Authenticate("source@test", "")).SourceSelector);
             using var again = new DeviceSession("source@test");
-            Assert.Contains("picker: Source Three", again.WaitFor("The Witch of Salt Marsh"));
+            again.WaitFor("The Witch of Salt Marsh", "picker: Source Three");
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace Comic.Tests
             device.Send($"pick {device.Number("picker:")} 1");
             device.WaitFor("list: 6 items");
             device.Send($"end {device.Number("list:")}");
-            Assert.Contains("Clockwork Orchard", device.WaitFor("list: 8 items"));
+            device.WaitFor("list: 8 items", "Clockwork Orchard");
         }
 
         [Fact]
@@ -49,7 +49,7 @@ namespace Comic.Tests
             device.Send("menu");
             device.WaitFor("=== Menu ===");
             device.Tap("Settings");
-            Assert.StartsWith("=== Settings ===", device.WaitFor("image: http://pictures.test/menu.png"));
+            device.WaitFor("=== Settings ===", "image: http://pictures.test/menu.png");
             device.Send("menu");
             device.WaitFor("=== Menu ===");
             device.Tap("Browse");
@@ -74,9 +74,7 @@ namespace Comic.Tests
         public void SelectNovel_ShowsDetails_AndMarksReadAndLockedChapters()
         {
             using var device = OpenNovel("details@test", 0, "The Lantern of Ash Hollow");
-            var details = device.WaitFor("label: 4\nlabel: Chs");
-            Assert.Contains("burn with the memories of the dead", details);
-            Assert.Contains("label: fantasy\nlabel: mystery", details);
+            device.WaitFor("label: 4\nlabel: Chs", "burn with the memories of the dead", "label: fantasy\nlabel: mystery");
 
             device.Tap("tool: Read");
             device.WaitFor("Chapter 1: The Last Wick");
@@ -89,9 +87,7 @@ namespace Comic.Tests
             device.Send($"select {device.Number("list:")} 0");
             device.WaitFor("label: The Lantern of Ash Hollow");
             device.Tap("tab: Chapters");
-            var chapters = device.WaitFor("list: 4 items");
-            Assert.Matches(@"item 0: Chapter 1: The Last Wick \| right\.png\n", chapters);
-            Assert.Matches(@"item 1: Chapter 2: Smoke on the River \| chapterLock\.png\n", chapters);
+            device.WaitFor("list: 4 items", "item 0: Chapter 1: The Last Wick | right.png\n", "item 1: Chapter 2: Smoke on the River | chapterLock.png\n");
         }
 
         [Fact]
@@ -114,8 +110,7 @@ namespace Comic.Tests
             device.WaitFor("tool: Remove Favorit");
             device.Send("back");
             device.Tap("tab: favorit.png");
-            var favorites = device.WaitFor("Chapter 1 of 4");
-            Assert.Matches(@"item 0: .*\| 4 \| Skybound Caravan \| Source: \| Source One \| Chapter 1 of 4 \| \[\d+\] button: Continue", favorites);
+            device.WaitForMatch(@"item 0: .*\| 4 \| Skybound Caravan \| Source: \| Source One \| Chapter 1 of 4 \| \[\d+\] button: Continue");
             device.Send($"select {device.Number("list:")} 0");
             device.WaitFor("label: Skybound Caravan");
             device.Send("back");
@@ -141,13 +136,10 @@ namespace Comic.Tests
         {
             using var device = OpenSearch("search@test", 1, 6);
             device.Send($"type {device.Number("search:")} door");
-            var found = device.WaitFor("list: 1 items");
-            Assert.Contains("Seven Doors Down", found);
+            device.WaitFor("list: 1 items", "Seven Doors Down");
             device.Send($"type {device.Number("search:")} ");
             device.Send($"check {device.Number("check: [ ] Adventure")}");
-            var adventure = device.WaitFor("list: 3 items");
-            Assert.Contains("Skybound Caravan", adventure);
-            Assert.Contains("Clockwork Orchard", adventure);
+            device.WaitFor("list: 3 items", "Skybound Caravan", "Clockwork Orchard");
             device.Send($"end {device.Number("list:")}");
             device.WaitFor("list: 3 items");
         }
@@ -158,12 +150,12 @@ namespace Comic.Tests
             using var device = OpenSearch("filter@test", 4, 4);
             device.Send($"check {device.Number("check: [ ] Use filter")}");
             device.Send($"check {device.Number("check: [ ] Completed")}");
-            Assert.Contains("Signal From the Deep Station", device.WaitFor("list: 1 items"));
+            device.WaitFor("list: 1 items", "Signal From the Deep Station");
             device.Send($"check {device.Number("check: [x] Completed")}");
             device.Send($"check {device.Number("check: [ ] Horror")}");
             device.WaitFor("list: 2 items");
             device.Send($"check {device.Number("check: [ ] Popular")}");
-            Assert.Contains("Haunted Inn of the Pine Road", device.WaitFor("list: 1 items"));
+            device.WaitFor("list: 1 items", "Haunted Inn of the Pine Road");
             device.Send($"check {device.Number("check: [x] Use filter")}");
             device.Send($"type {device.Number("search:")} frost");
             device.WaitFor("Rebirth of the Frost Empress");

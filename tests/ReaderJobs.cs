@@ -80,7 +80,7 @@ namespace Comic.Tests
             user.DownloadCoins = 0;
             Api.As("coins@test").Execute(x => x.SaveUser(user));
             using var poor = Read("coins@test", 0, "You dont have enough coins");
-            Assert.DoesNotContain("reader: Flour", poor.Screen);
+            Assert.DoesNotContain("reader: Flour", poor.WaitFor("You dont have enough coins"));
             poor.Tap("Watch Video and earn 10 coins");
             poor.WaitForLine("[ad] reward video watched: 10 coins");
             poor.WaitFor("Chapter 1: Flour Over Fate");
