@@ -82,11 +82,12 @@ namespace Comic.Tests
         }
 
         [Fact]
-        public void Latest_ListsTheHomePagesNovels()
+        public void Latest_ListsTheHomePagesNovels_OnTheFirstPageOnly()
         {
             var latest = Use(t => t.Latest());
             Assert.Equal(new[] { "iron-lotus-sect", "moon-tea-house", "iron-star-online" }, latest.Select(x => x.QueryName));
             Assert.Equal("Moon Tea House", latest[1].Name);
+            Assert.Empty(Use(t => t.Latest(2)));
         }
     }
 }

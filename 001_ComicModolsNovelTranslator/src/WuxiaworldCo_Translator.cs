@@ -45,7 +45,7 @@ namespace Comic.Modols.Novel_Translator
         public List<W_WorldData> Search(string quary, int pageNumber = 1)
         {
             var result = new List<W_WorldData>();
-            var url = $"{MobileBaseUrl}/SearchBook.aspx?keyword={quary}&page={pageNumber}";
+            var url = $"{MobileBaseUrl}/SearchBook.aspx?keyword={Uri.EscapeDataString(quary)}&page={pageNumber}";
             var responce = _client.Execute(a => a.HtmlSearch(url));
             var doc = Actions.ParseHtml(responce);
             var divs = doc.QuerySelectorAll(".mybook > div");
@@ -109,7 +109,7 @@ namespace Comic.Modols.Novel_Translator
                             ChapterUrl = BaseUrl + "/" + id + "/" + x.GetAttribute("href"),
                             Tranlsator = Translator.NoveLive,
                             Id = BaseUrl + "/" + id + "/" + x.GetAttribute("href"),
-                            ChapterNumber = MethodHelper.ConvertValue<decimal>(System.Text.RegularExpressions.Regex.Replace(x.TextContent, "[^0-9.]", ""))
+                            ChapterNumber = MethodHelper.ConvertValue<decimal>(System.Text.RegularExpressions.Regex.Match(x.TextContent, @"\d+(\.\d+)?").Value)
                         }).ToList()
                     };
                     data.Total_Chapters = data.Chapters.Count();
@@ -135,11 +135,14 @@ namespace Comic.Modols.Novel_Translator
             lock (Actions.Locker)
             {
                 var result = new List<W_WorldData>();
+                // The home page holds all the latest novels: there is no next page.
+                if (pageNumber > 1) return result;
                 var responce = _client.Execute(x => x.Latest());
                 var doc = Actions.ParseHtml(responce).GetElementById("newscontent").GetElementsByTagName("li");
                 if (doc == null) return result;
                 foreach (var div in doc)
                 {
+                    if (div.QuerySelector(".s2 >a") == null) continue;
                     result.Add(new W_WorldData()
                     {
                         Cover = BaseUrl + "/BookFiles/BookImages/" + div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
