@@ -26,7 +26,7 @@ namespace Comic.Viewer.Droid.Services
         }
         public async Task ReadFavorit(Intent intent)
         {
-            var notificationHelper = new NotificationHelper(MainActivity.CurrentActivity);
+            var notificationHelper = new NotificationHelper(this);
             await Task.Delay(600000);
             while (true)
             {
@@ -34,27 +34,34 @@ namespace Comic.Viewer.Droid.Services
                 {
                     await Task.Delay(1000);
                 }
-                var database = DataStore.Db.Execute(x => x.GetFavorits());
-                foreach (Serie favorit in database)
+                // A failed check (the server out of reach, say) waits for the next one.
+                try
                 {
-                    var update = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, true);
-                    string message = "";
-                    if (update.NewChapters > 0)
+                    var database = DataStore.Db.Execute(x => x.GetFavorits());
+                    foreach (Serie favorit in database)
                     {
-                        message += $"Has {update.NewChapters} new chapter";
-                        int notificationId1 = Comic.Viewer.Helper.GetRandomId();
-                        var resultPendingIntent = PendingIntent.GetActivity(MainActivity.CurrentActivity, notificationId1, intent, PendingIntentFlags.Immutable);
-                        var nbuilder = notificationHelper.GetNotification1(favorit.SerieName, message, resultPendingIntent);
-                        notificationHelper.Notify(notificationId1, nbuilder);
-                        DataStore.Db.Execute(x => x.UpdateChapter(update.Serie));
-                        foreach (var serie in DataStore.AppLocalData.LocalSeries.FavoritNovels)
+                        var update = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, true);
+                        string message = "";
+                        if (update.NewChapters > 0)
                         {
-                            if (update.Serie.Id == serie.Serie.Id)
+                            message += $"Has {update.NewChapters} new chapter";
+                            int notificationId1 = Comic.Viewer.Helper.GetRandomId();
+                            var resultPendingIntent = PendingIntent.GetActivity(this, notificationId1, intent, PendingIntentFlags.Immutable);
+                            var nbuilder = notificationHelper.GetNotification1(favorit.SerieName, message, resultPendingIntent);
+                            notificationHelper.Notify(notificationId1, nbuilder);
+                            DataStore.Db.Execute(x => x.UpdateChapter(update.Serie));
+                            foreach (var serie in DataStore.AppLocalData.LocalSeries.FavoritNovels)
                             {
-                                serie.CurrentProgress = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, false);
+                                if (update.Serie.Id == serie.Serie.Id)
+                                {
+                                    serie.CurrentProgress = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, false);
+                                }
                             }
                         }
                     }
+                }
+                catch (System.Exception)
+                {
                 }
                 await Task.Delay(18000000);
             }
@@ -68,10 +75,11 @@ namespace Comic.Viewer.Droid.Services
                 return StartCommandResult.Sticky;
             }
             Started = true;
-            intent.AddFlags(ActivityFlags.ClearTop);
-            var notificationHelper = new NotificationHelper(MainActivity.CurrentActivity);
+            // A restart after the process was killed has no intent and no activity: the notifications open the app.
+            intent = new Intent(this, typeof(MainActivity)).AddFlags(ActivityFlags.ClearTop);
+            var notificationHelper = new NotificationHelper(this);
             int notificationId = Comic.Viewer.Helper.GetRandomId();
-            var intent1 = PendingIntent.GetActivity(MainActivity.CurrentActivity, notificationId, intent, PendingIntentFlags.Immutable);
+            var intent1 = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.Immutable);
             var nbuilder = notificationHelper.GetNotification1(GetString(Resource.String.app_name), "Service Started", intent1);
             if ((int)Build.VERSION.SdkInt >= 26)
             {
