@@ -1,10 +1,14 @@
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using Comic.Modols;
+using Comic.Modols.Modols;
 using Comic.Modols.Modols.DbLibrary;
 using Comic.Viewer;
 using Comic.Viewer.Controllers;
 using Comic.Viewer.Droid;
+using Comic.Viewer.Droid.Services;
 using Comic.Viewer.ViewModels;
+using Comic.Viewer.Views.Tabs.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -138,6 +142,13 @@ namespace Comic.Tests
             Phone.Until(() => Rendered() == 6);
             MainThread.Post(() => { items.Clear(); items.Add("new 0"); items.Add("new 1"); items.Add("new 2"); });
             Phone.Until(() => Rendered() == 2 && List().ItemsSource.Cast<object>().First().Equals("new 0"));
+
+            // A selection before the source is set finds nothing; one right after renders batch by
+            // batch up to the item, each item once.
+            MainThread.Post(() => view = new PagedCollectionView { ItemDisplayCount = 2, SelectedItem = "item 3" });
+            MainThread.Post(() => { view.ItemsSource = Enumerable.Range(0, 5).Select(i => (object)$"item {i}").ToList(); view.SelectedItem = null; view.SelectedItem = "item 3"; });
+            Phone.Until(() => "item 3".Equals(List()?.SelectedItem));
+            Assert.Equal(Enumerable.Range(0, Rendered()).Select(i => $"item {i}"), List().ItemsSource.Cast<object>());
         }
 
         [Fact]
@@ -154,6 +165,40 @@ namespace Comic.Tests
             bar = (AbsoluteLayout)ratings.Children.Single();
             bar.Children.OfType<Image>().Single().Layout(new Rectangle(0, 0, 142, 20));
             Assert.Equal(14d, bar.Children[0].WidthRequest);
+            // No reads: the widest ratio, the full bar.
+            ratings.Read = 0;
+            bar = (AbsoluteLayout)ratings.Children.Single();
+            bar.Children.OfType<Image>().Single().Layout(new Rectangle(0, 0, 142, 20));
+            Assert.Equal(142d, bar.Children[0].WidthRequest);
+        }
+
+        [Fact]
+        public void Reader_ListsAndUnlocksItsChaptersOnTheMainThread()
+        {
+            var wrapper = Translator.NovelOver.GetWrapper();
+            var latest = wrapper.Latest(1)[0];
+            bool? onMain = null;
+            PropertyChangedEventHandler coins = (s, e) => { if (e.PropertyName == "Coins") onMain ??= MainThread.IsCurrent; };
+            DataStore.CurrentUserView.PropertyChanged += coins;
+            _ = new ReadNovelChapterModuleView(wrapper.GetChapterInfo(latest.QueryName, latest.Name), null, new ClickableWebView(), Translator.NovelOver);
+            Phone.Until(() => onMain != null);
+            DataStore.CurrentUserView.PropertyChanged -= coins;
+            Assert.True(onMain);
+        }
+
+        [Fact]
+        public void Details_OfANovelTheSourceNoLongerHas_StopLoading()
+        {
+            Detalj page = null;
+            MainThread.Post(() => page = new Detalj(new W_WorldData { QueryName = "gone", Name = "Gone" }, Translator.BoxNovelDotCom));
+            Phone.Until(() => page?.FindByName<LoaderIndicator>("loader").IsVisible == false);
+            Assert.False(page.FindByName<ToolbarItem>("btnRead").IsEnabled);
+        }
+
+        [Fact]
+        public void ChapterNotifier_RestartedWithoutAnIntent_Starts()
+        {
+            Assert.Equal(global::Android.App.StartCommandResult.Sticky, new ChapterNotifier().OnStartCommand(null, global::Android.App.StartCommandFlags.None, 1));
         }
     }
 }

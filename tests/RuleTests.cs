@@ -36,7 +36,9 @@ namespace Comic.Tests
         public void Converters_FormatTheirValues()
         {
             Assert.Equal("2K", Convert(new RoundConverter(), 2400));
-            Assert.Equal("Genres: a b", Convert(new ListToStringConverter(), new List<string> { "a", "b" }, "Genres: "));
+            Assert.Equal(("Genres: a b", "Genres: "), (Convert(new ListToStringConverter(), new List<string> { "a", "b" }, "Genres: "), Convert(new ListToStringConverter(), null, "Genres: ")));
+            // An image address that is blank or not absolute shows no image.
+            Assert.Equal((null, null), (Convert(new ImageSourceConverter(), ""), Convert(new ImageSourceConverter(), "covers/a.jpg")));
             Assert.Equal(("<div style='font-size:10px'><p>x</p></div>", ""), (Convert(new HtmlSourceConverter(), "<p>x</p>"), Convert(new HtmlSourceConverter(), null)));
             Assert.Equal((false, true), (Convert(new InvertConverter(), true), Convert(new InvertConverter(), false)));
             Assert.Equal("Chapter 1", Convert(new TrimConverter(), "\n Chapter 1 "));

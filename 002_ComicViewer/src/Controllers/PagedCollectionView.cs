@@ -119,7 +119,7 @@ namespace Comic.Viewer.Controllers {
               int index = RenderedItems.IndexOf(SelectedItem);
               if (index < 0)
               {
-                    if(RenderedItems.Count() < ItemsSource.Count())
+                    if(RenderedItems.Count() < (ItemsSource?.Count() ?? 0))
                     {
                         // Renders one more batch and retries the selection after it. This repeats
                         // batch by batch until the item appears or everything is rendered.
@@ -222,15 +222,16 @@ namespace Comic.Viewer.Controllers {
                 }
                 LoaderIndicator.IsVisible = true;
             
-                // Skip(-1) skips nothing, like Skip(0). Example: with 20 rendered and
-                // ItemDisplayCount 10, this takes items 20 to 29. The default Int32.MaxValue
-                // renders all items at once.
-                var items = ItemsSource.Skip(RenderedItems.Any() ? RenderedItems.Count : -1).Take(ItemDisplayCount).ToList();
                 Task.Run(async () => {
                     // RenderedItems feeds the CollectionView, so it is changed only on the main
                     // thread.
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        // Taken as it is added, so an append queued behind this one takes the next batch.
+                        // Skip(-1) skips nothing, like Skip(0). Example: with 20 rendered and
+                        // ItemDisplayCount 10, this takes items 20 to 29. The default Int32.MaxValue
+                        // renders all items at once.
+                        var items = ItemsSource.Skip(RenderedItems.Any() ? RenderedItems.Count : -1).Take(ItemDisplayCount).ToList();
                         foreach (var item in items)
                         {
                             var bindableItem = GetBindableItem != null ? GetBindableItem(item) : item;

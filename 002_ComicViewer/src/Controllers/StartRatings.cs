@@ -62,10 +62,10 @@ namespace Comic.Viewer.Controllers {
             };
 
             img.SizeChanged += (sender, e) => {
-                // Integer ratio of the larger value to the smaller, so argument order does not
-                // matter. Example: Read 300, Rank 100 and width 142 give 142*3/100 = 4. The result
-                // is capped at the image width.
-                int w = (int)(img.Width * (Math.Max(Read, Rank) / Math.Min(Read, Rank))) / 100;
+                // Integer ratio of the larger value to the smaller (a zero counts as one), so
+                // argument order does not matter. Example: Read 300, Rank 100 and width 142 give
+                // 142*3/100 = 4. The result is capped at the image width.
+                int w = (int)(img.Width * (Math.Max(Read, Rank) / Math.Max(1, Math.Min(Read, Rank)))) / 100;
                 ((absoluteLayout.Children)[0]).WidthRequest = Math.Min(w, img.Width);
                 ((absoluteLayout.Children)[0]).HeightRequest = img.Height;
                 absoluteLayout.WidthRequest = img.Width;

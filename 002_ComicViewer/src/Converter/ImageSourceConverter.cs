@@ -8,7 +8,7 @@ namespace Comic.Viewer.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value as string) != null ? Xamarin.Forms.ImageSource.FromUri(new Uri((value as string))) : null;
+            return Uri.TryCreate(value as string, UriKind.Absolute, out var uri) ? Xamarin.Forms.ImageSource.FromUri(uri) : null;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

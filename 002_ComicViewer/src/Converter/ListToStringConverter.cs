@@ -11,7 +11,7 @@ namespace Comic.Viewer.Converter
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var l = value as List<string>;
-            return (parameter ?? "").ToString() + string.Join(" ", l.ToArray());
+            return (parameter ?? "").ToString() + string.Join(" ", (l ?? new List<string>()).ToArray());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -46,7 +46,7 @@ namespace Comic.Viewer.Converter
 
                 if (value is decimal)
                 {
-                    if (MethodHelper.ConvertValue<int>(value) > 0)
+                    if (MethodHelper.ConvertValue<decimal>(value) > 0)
                     {
                         return true;
                     }

@@ -125,22 +125,29 @@ namespace Comic.Viewer.ViewModels
         };
 
         // The request runs off the UI thread. Result changes are posted back to the main thread
-        // because SearchResult is bound to the view.
+        // because SearchResult is bound to the view, by the page asked for here.
+        var page = PageNumber;
         Task.Run(async () =>
         {
-          var data = Helper.GetWrapper(translator).Search(filter, PageNumber, 300);
-          Device.BeginInvokeOnMainThread(() =>
+          try
           {
-            // Page 1 replaces the results and later pages append to them.
-            if(PageNumber <= 1) SearchResult.Clear();
-            foreach (var v in data)
+            var data = Helper.GetWrapper(translator).Search(filter, page, 300);
+            Device.BeginInvokeOnMainThread(() =>
             {
-              v.Name = v.Name.Trim();
-              SearchResult.Add(v);
-            }
-            IsVisible = false;
-          });
-
+              // Page 1 replaces the results and later pages append to them.
+              if(page <= 1) SearchResult.Clear();
+              foreach (var v in data)
+              {
+                v.Name = v.Name.Trim();
+                SearchResult.Add(v);
+              }
+              IsVisible = false;
+            });
+          }
+          catch (Exception)
+          {
+            Device.BeginInvokeOnMainThread(() => IsVisible = false);
+          }
         });
       };
 

@@ -211,7 +211,7 @@ namespace Comic.Viewer.ViewModels
             var m = module as ReadNovelChapterModuleView;
             m.InternalUpdate = true;
             m.IsVisible = true;
-            m.Progress = Math.Floor(m.CurrentChapterIndex / (double)(m.W_WorldData.Chapters.Count - 1) * 100);
+            m.Progress = Math.Floor(m.CurrentChapterIndex / (double)Math.Max(1, m.W_WorldData.Chapters.Count - 1) * 100);
             m.ProgressString = $"{(int)m.Progress}%";
             m.HasNext = (m.CurrentChapterIndex + 1) < m.W_WorldData.Chapters.Count;
             m.HasPrev = (m.CurrentChapterIndex - 1) >= 0;
@@ -221,12 +221,14 @@ namespace Comic.Viewer.ViewModels
             m.InternalUpdate = false;
             Task.Run(async () =>
             {
-                currentChapterSetings = m.Serie.Chapters[m.CurrentChapterIndex];
-                m.Serie.ScrollY = currentChapterSetings.ScrollY >= StartY ? currentChapterSetings.ScrollY : StartY;
-                var source = Helper.GetWrapper(m.Serie.Translator).GetChapterContent(m.CurrentChapter.Id);
-                Device.BeginInvokeOnMainThread(() =>
+                try
                 {
-                    m.WebView.Source = new HtmlWebViewSource { Html = $@"<html><head>
+                    currentChapterSetings = m.Serie.Chapters[m.CurrentChapterIndex];
+                    m.Serie.ScrollY = currentChapterSetings.ScrollY >= StartY ? currentChapterSetings.ScrollY : StartY;
+                    var source = Helper.GetWrapper(m.Serie.Translator).GetChapterContent(m.CurrentChapter.Id);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        m.WebView.Source = new HtmlWebViewSource { Html = $@"<html><head>
                                     <style> 
                                       .adbox {{display:none;}}
                                        p {{line-height:30px;}}
@@ -235,10 +237,15 @@ namespace Comic.Viewer.ViewModels
                                    </head>
                                        <body>
                                            <div id='chapter-content' style='padding-top:{StartY}px;'> {source} </div></body></html>"
-                    };
-                    m.IsVisible = false;
-                    m.Chapters[m.CurrentChapterIndex].Completed = true;
-                });
+                        };
+                        m.IsVisible = false;
+                        m.Chapters[m.CurrentChapterIndex].Completed = true;
+                    });
+                }
+                catch (Exception)
+                {
+                    Device.BeginInvokeOnMainThread(() => m.IsVisible = false);
+                }
             });
         }
         
@@ -424,7 +431,8 @@ namespace Comic.Viewer.ViewModels
             W_WorldData = noveldata;
             Serie = Helper.GetWrapper(translator).GetSerieByIdentifier(noveldata.QueryName);
 
-            Task.Run(async () =>
+            // The chapter list and the unlock change what the page shows: on the main thread.
+            Device.BeginInvokeOnMainThread(() =>
             {
                 Chapters.Clear();
                 for (int i = 0; i < W_WorldData.Chapters.Count(); i++)

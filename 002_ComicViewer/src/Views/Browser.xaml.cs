@@ -143,14 +143,21 @@ namespace Comic.Viewer.Views
             DataStore.AppSettings.Loading(true);
             Task.Run(() =>
             {
-                W_WorldData model = Helper.GetWrapper(DataStore.CurrentUserView.LastReadRead.Serie.Translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
-                Tabs.Shared.ReadChapter reader = new Tabs.Shared.ReadChapter(model, DataStore.CurrentUserView.LastReadRead.Serie.Translator, null);
-
-                Device.BeginInvokeOnMainThread(() =>
+                try
                 {
-                    Navigation.PushAsync(reader);
-                    DataStore.AppSettings.Loading(false);
-                });
+                    W_WorldData model = Helper.GetWrapper(DataStore.CurrentUserView.LastReadRead.Serie.Translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
+                    Tabs.Shared.ReadChapter reader = new Tabs.Shared.ReadChapter(model, DataStore.CurrentUserView.LastReadRead.Serie.Translator, null);
+
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Navigation.PushAsync(reader);
+                        DataStore.AppSettings.Loading(false);
+                    });
+                }
+                catch (Exception)
+                {
+                    Device.BeginInvokeOnMainThread(() => DataStore.AppSettings.Loading(false));
+                }
             });
         }
 

@@ -107,9 +107,9 @@ namespace Comic.Viewer.Views.Tabs.Shared
             loader.IsVisible = true;
             Task.Run(async () =>
             {
+                var d = Helper.GetWrapper(_translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var d = Helper.GetWrapper(_translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
                     Navigation.PushAsync(new ReadChapter(d, _translator));
                     loader.IsVisible = false;
                 });

@@ -25,15 +25,22 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
             _ = Task.Run(async () =>
             {
-                _item = new NovelDetaljModuleView(Helper.GetWrapper(translator).GetChapterInfo(oid.QueryName, oid.Name),
-                    translator);
-
-                Device.BeginInvokeOnMainThread(() =>
+                try
                 {
-                    BindingContext = _item;
-                    loader.IsVisible = false;
-                    btnRead.IsEnabled = true;
-                });
+                    _item = new NovelDetaljModuleView(Helper.GetWrapper(translator).GetChapterInfo(oid.QueryName, oid.Name),
+                        translator);
+
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        BindingContext = _item;
+                        loader.IsVisible = false;
+                        btnRead.IsEnabled = true;
+                    });
+                }
+                catch (Exception)
+                {
+                    Device.BeginInvokeOnMainThread(() => loader.IsVisible = false);
+                }
             });
 
             chapterGrid.GetBindableItem += (arg) =>

@@ -89,12 +89,12 @@ namespace Comic.Viewer.Views.Tabs.Shared
             loader.IsVisible = true;
             Task.Run(async () =>
             {
+                var chapter =
+                    Helper.GetWrapper(_translator).GetChapterInfo(
+                        DataStore.CurrentUserView.LastReadRead.Serie.Query,
+                        DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var chapter =
-                        Helper.GetWrapper(_translator).GetChapterInfo(
-                            DataStore.CurrentUserView.LastReadRead.Serie.Query,
-                            DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
                     Navigation.PushAsync(new ReadChapter(chapter, _translator));
                     loader.IsVisible = false;
                 });
