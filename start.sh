@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the API server and the site stand-in on this machine, then the app on the device stand-in,
-# with the settings pointing the app and 001 at the server. PORT picks the port (default 5000).
+# with the settings pointing the app and Comic.Modols at the server. PORT picks the port (default 5000).
 set -e
 cd "$(dirname "$0")"
 dotnet build ComicViewer.slnx -nologo -v q >&2

@@ -7,7 +7,7 @@ namespace Comic.Tests
     /// <summary>
     /// Runs stubs/Server (the app's API server and the novel site stand-in) as a child process on a free
     /// 127.0.0.1 port, and points this process's WUXIAWORLDCO_URL, WUXIAWORLDCO_MOBILE_URL and
-    /// COMIC_API_URL at it. 001 reads those settings once per process, on first use.
+    /// COMIC_API_URL at it. Comic.Modols reads those settings once per process, on first use.
     /// </summary>
     public class ServerFixture : IDisposable
     {

@@ -19,7 +19,7 @@ namespace Comic.Tests
         """) { }
     }
 
-    // Alone and after the parallel tests: 001 takes the site's address from the settings once per process.
+    // Alone and after the parallel tests: Comic.Modols takes the site's address from the settings once per process.
     [CollectionDefinition(nameof(TranslatorTests), DisableParallelization = true)]
     public class TranslatorCollection : ICollectionFixture<TranslatorServer> { }
 

@@ -1,6 +1,6 @@
 // Stand-in for the app's API server: IDbController and the five source controllers. Users, series,
 // favourites and settings live in memory; the novels come from the data file, NoveLive's through
-// 001's WuxiaworldCo_Translator and the site stand-in.
+// Comic.Modols' WuxiaworldCo_Translator and the site stand-in.
 using Comic.Modols;
 using Comic.Modols.Interface.API;
 using Comic.Modols.Modols;
@@ -203,7 +203,7 @@ namespace Comic.Server
     }
 
     /// <summary>
-    /// NoveLive: hands each call on to 001's WuxiaworldCo_Translator, which reads the site stand-in.
+    /// NoveLive: hands each call on to Comic.Modols' WuxiaworldCo_Translator, which reads the site stand-in.
     /// </summary>
     public class NoveLiveApi(Context context) : IWuxiaworldCoController
     {

@@ -1,4 +1,4 @@
-// Stand-in for the app's API server and for the novel site that 001's WuxiaworldCo_Translator reads:
+// Stand-in for the app's API server and for the novel site that Comic.Modols' WuxiaworldCo_Translator reads:
 // one host. Settings: --urls (default http://localhost:5000), COMIC_DATA (the data file, default
 // novels.json beside the program), WUXIAWORLDCO_URL and WUXIAWORLDCO_MOBILE_URL (default: this server).
 // An API call x.Method(a, b) on interface IName is POST /api/IName/Method with the JSON body

@@ -1,6 +1,6 @@
-// Stand-in for the novel site that 001's WuxiaworldCo_Translator reads (its desktop and mobile
+// Stand-in for the novel site that Comic.Modols' WuxiaworldCo_Translator reads (its desktop and mobile
 // addresses, settings WUXIAWORLDCO_URL and WUXIAWORLDCO_MOBILE_URL, both point here): the NoveLive
-// novels of the data file, in the markup that 001 parses.
+// novels of the data file, in the markup that Comic.Modols parses.
 using Comic.Modols;
 using Comic.Modols.Novel_Translator;
 using System.Net;
