@@ -17,14 +17,14 @@ namespace Comic.Viewer
     {
         public static ContentView GetView(this Translator? translator, XamlType xamlType)
         {
-            foreach (var userdefine in typeof(Helper).Assembly.DefinedTypes)
+            foreach (var type in typeof(Helper).Assembly.DefinedTypes)
             {
-                var keys = userdefine.GetCustomAttribute<XamlView>();
-                if (keys != null)
+                var xamlView = type.GetCustomAttribute<XamlView>();
+                if (xamlView != null)
                 {
-                    if ((keys.Translator.Any(x => x == translator)) && keys.XamlType == xamlType)
+                    if ((xamlView.Translator.Any(x => x == translator)) && xamlView.XamlType == xamlType)
                     {
-                        return (ContentView)Activator.CreateInstance(userdefine, translator);
+                        return (ContentView)Activator.CreateInstance(type, translator);
                     }
                 }
             }
@@ -47,7 +47,7 @@ namespace Comic.Viewer
             });
         }
 
-        private static List<System.Reflection.TypeInfo> _chachedTypes = new List<System.Reflection.TypeInfo>();
+        private static List<TypeInfo> _cachedTypes = new List<TypeInfo>();
         public static void LoadValueConverters(this ILayout page)
         {
             ResourceDictionary resourceDictionary = (page as ContentPage)?.Resources;
@@ -55,12 +55,12 @@ namespace Comic.Viewer
             if (resourceDictionary == null) return;
             void LoadFromAsm()
             {
-                _chachedTypes = typeof(Helper).Assembly.DefinedTypes.Where(x =>
+                _cachedTypes = typeof(Helper).Assembly.DefinedTypes.Where(x =>
                 x.GetCustomAttribute<ClassKey>() != null || typeof(IValueConverter).IsAssignableFrom(x)).ToList();
             }
-            if (!_chachedTypes.Any()) { LoadFromAsm(); }
+            if (!_cachedTypes.Any()) { LoadFromAsm(); }
 
-            _chachedTypes.ForEach(x =>
+            _cachedTypes.ForEach(x =>
             {
                 string key = x.GetCustomAttribute<ClassKey>() != null ? x.GetCustomAttribute<ClassKey>().Key : x.Name.Replace("Converter", "");
                 if (!resourceDictionary.ContainsKey(key))

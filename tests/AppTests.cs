@@ -125,7 +125,7 @@ namespace Comic.Tests
             var items = new ObservableCollection<object>(Enumerable.Range(0, 5).Select(i => (object)$"item {i}"));
             var view = new PagedCollectionView { ItemDisplayCount = 2 };
             var ends = 0;
-            view.OnLastItemViewd += (s, e) => ends++;
+            view.OnLastItemViewed += (s, e) => ends++;
             MainThread.Post(() => view.ItemsSource = items);
             CollectionView List() => view.Children.OfType<CollectionView>().FirstOrDefault();
             int Rendered() => ((IList<object>)List()?.ItemsSource)?.Count ?? -1;

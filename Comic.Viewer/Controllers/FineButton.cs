@@ -10,17 +10,17 @@ namespace Comic.Viewer.Controllers
         /// Every property below rebuilds the children through SetData when it changes.
         /// </summary>
         public static readonly BindableProperty TabColorProperty =
-          BindableProperty.Create("TabColor", typeof(Color), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: ItemsSourceChanged);
+          BindableProperty.Create("TabColor", typeof(Color), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: DataChanged);
 
         public static readonly BindableProperty TextColorProperty =
-          BindableProperty.Create("TextColor", typeof(Color?), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: ItemsSourceChanged);
+          BindableProperty.Create("TextColor", typeof(Color?), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: DataChanged);
 
 
         public static readonly BindableProperty TextProperty =
-          BindableProperty.Create("Text", typeof(String), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: ItemsSourceChanged);
+          BindableProperty.Create("Text", typeof(String), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: DataChanged);
 
         public static readonly BindableProperty ImageSourceProperty =
-          BindableProperty.Create("ImageSource", typeof(ImageSource), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: ItemsSourceChanged);
+          BindableProperty.Create("ImageSource", typeof(ImageSource), typeof(FineButton), null, BindingMode.TwoWay, propertyChanged: DataChanged);
 
 
         public event EventHandler Clicked;
@@ -51,10 +51,9 @@ namespace Comic.Viewer.Controllers
 
 
 
-        static void ItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
+        static void DataChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var searcher = (bindable as FineButton);
-            searcher.SetData();
+            ((FineButton)bindable).SetData();
         }
 
         /// <summary>
@@ -87,8 +86,8 @@ namespace Comic.Viewer.Controllers
         public FineButton()
         {
             Padding = new Thickness(5);
-            var tabGestureRecognizer = new TapGestureRecognizer();
-            tabGestureRecognizer.Tapped += (sender, e) =>
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += (sender, e) =>
             {
                 // IsEnabled stays false until the timer callback runs, so taps during the press
                 // animation are ignored.
@@ -114,7 +113,7 @@ namespace Comic.Viewer.Controllers
 
                }, 100, false);
             };
-            this.GestureRecognizers.Add(tabGestureRecognizer);
+            this.GestureRecognizers.Add(tapGestureRecognizer);
         }
 
     }

@@ -51,7 +51,7 @@ namespace Comic.Viewer.Controllers {
 
 
         public event Func<object,object> GetBindableItem;
-        public event EventHandler OnLastItemViewd;
+        public event EventHandler OnLastItemViewed;
 
         public IEnumerable<object> ItemsSource {
             get { return (IEnumerable<object>)GetValue(ItemsSourceProperty); }
@@ -150,14 +150,14 @@ namespace Comic.Viewer.Controllers {
 
             Children.Add(LoaderIndicator);
 
-            GridItemsLayout g = new GridItemsLayout(DisplayItemsCountPerRow, ItemsLayoutOrientation.Vertical)
+            GridItemsLayout itemsLayout = new GridItemsLayout(DisplayItemsCountPerRow, ItemsLayoutOrientation.Vertical)
             {
                 HorizontalItemSpacing = ItemSpacing,
                 VerticalItemSpacing = ItemSpacing
             };
             CollectionView = new CollectionView()
             {
-                ItemsLayout = g,
+                ItemsLayout = itemsLayout,
             };
             
             CollectionView.ItemSizingStrategy = ItemSizingStrategy.MeasureAllItems;
@@ -217,7 +217,7 @@ namespace Comic.Viewer.Controllers {
                 {
                     // Scrolled stays detached after this, so the end is reported once until a
                     // later append or rebuild.
-                    OnLastItemViewd?.Invoke(this, null);
+                    OnLastItemViewed?.Invoke(this, null);
                     return;
                 }
                 LoaderIndicator.IsVisible = true;

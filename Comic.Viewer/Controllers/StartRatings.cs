@@ -7,13 +7,13 @@ namespace Comic.Viewer.Controllers {
     /// and Read.
     /// </summary>
     public class StartRatings : StackLayout {
-        public static readonly BindableProperty RankProperty = BindableProperty.Create("Rank", typeof(int), typeof(StartRatings), -1, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate((o, newValue, oldValue) => {
+        public static readonly BindableProperty RankProperty = BindableProperty.Create("Rank", typeof(int), typeof(StartRatings), -1, BindingMode.TwoWay, null, (o, oldValue, newValue) => {
             ((StartRatings)o).Render();
-        }));
+        });
             
-        public static readonly BindableProperty ReadProperty = BindableProperty.Create("Read", typeof(int), typeof(StartRatings), -1, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate((o, newValue, oldValue) => {
+        public static readonly BindableProperty ReadProperty = BindableProperty.Create("Read", typeof(int), typeof(StartRatings), -1, BindingMode.TwoWay, null, (o, oldValue, newValue) => {
             ((StartRatings)o).Render();
-        }));
+        });
         
 
         public int Rank {
@@ -66,17 +66,16 @@ namespace Comic.Viewer.Controllers {
                 // argument order does not matter. Example: Read 300, Rank 100 and width 142 give
                 // 142*3/100 = 4. The result is capped at the image width.
                 int w = (int)(img.Width * (Math.Max(Read, Rank) / Math.Max(1, Math.Min(Read, Rank)))) / 100;
-                ((absoluteLayout.Children)[0]).WidthRequest = Math.Min(w, img.Width);
-                ((absoluteLayout.Children)[0]).HeightRequest = img.Height;
+                absoluteLayout.Children[0].WidthRequest = Math.Min(w, img.Width);
+                absoluteLayout.Children[0].HeightRequest = img.Height;
                 absoluteLayout.WidthRequest = img.Width;
             };
 
             absoluteLayout.Children.Add(img);
 
             AbsoluteLayout.SetLayoutFlags(img, AbsoluteLayoutFlags.PositionProportional);
-            // -1 is AbsoluteLayout.AutoSize, so the image keeps its own measured size at the
-            // top-left.
-            AbsoluteLayout.SetLayoutBounds(img, new Rectangle(0, 0, -1, -1));
+            // The image keeps its own measured size at the top-left.
+            AbsoluteLayout.SetLayoutBounds(img, new Rectangle(0, 0, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 
 
             Children.Add(absoluteLayout);

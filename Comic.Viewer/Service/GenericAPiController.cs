@@ -1,11 +1,9 @@
 using Comic.Modols;
 using Comic.Modols.Interface;
-using Comic.Modols.Interface.API;
 using Comic.Modols.Modols;
 using Comic.Modols.Modols.DbLibrary;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 
 namespace Comic.Viewer.Service
 {
@@ -26,7 +24,7 @@ namespace Comic.Viewer.Service
         {
             lock (objectLocker)
             {
-                return DataStore.Db.Execute((Expression<System.Func<IDbController, IEnumerable<Serie>>>)(x => x.GetSerieByIdentifier(id, _translator))).FirstOrDefault();
+                return DataStore.Db.Execute(x => x.GetSerieByIdentifier(id, _translator)).FirstOrDefault();
             }
         }
 
@@ -36,7 +34,7 @@ namespace Comic.Viewer.Service
             {
                 if (_translator == Translator.ReadLightNovel || _translator == Translator.FullNovelTranslator)
                 {
-                    return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, List<W_WorldData>>>)(x => x.AutoFill(query)));
+                    return DataStore.Wuxiaworld.Execute(x => x.AutoFill(query));
                 }
                 else
                 {
@@ -52,15 +50,15 @@ namespace Comic.Viewer.Service
                 switch (_translator)
                 {
                     case Translator.ReadLightNovel:
-                        return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, string>>)(x => x.GetChapterContent(chapterId)));
+                        return DataStore.Wuxiaworld.Execute(x => x.GetChapterContent(chapterId));
                     case Translator.BoxNovelDotCom:
-                        return DataStore.BoxNovel.Execute((Expression<System.Func<IBoxNovelController, string>>)(x => x.GetChapterContent(chapterId)));
+                        return DataStore.BoxNovel.Execute(x => x.GetChapterContent(chapterId));
                     case Translator.NovelOver:
-                        return DataStore.NovelOver.Execute((Expression<System.Func<INovelOverController, string>>)(x => x.GetChapterContent(chapterId)));
+                        return DataStore.NovelOver.Execute(x => x.GetChapterContent(chapterId));
                     case Translator.FullNovelTranslator:
-                        return DataStore.IFullNovel.Execute((Expression<System.Func<IFullNovelController, string>>)(x => x.GetChapterContent(chapterId)));
+                        return DataStore.IFullNovel.Execute(x => x.GetChapterContent(chapterId));
                     default:
-                        return DataStore.IWuxiaworldCo.Execute((Expression<System.Func<IWuxiaworldCoController, string>>)(x => x.GetChapterContent(chapterId)));
+                        return DataStore.IWuxiaworldCo.Execute(x => x.GetChapterContent(chapterId));
                 }
             }
         }
@@ -72,15 +70,15 @@ namespace Comic.Viewer.Service
                 switch (_translator)
                 {
                     case Translator.ReadLightNovel:
-                        return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, W_WorldData>>)(x => x.GetChapterInfo(id, title)));
+                        return DataStore.Wuxiaworld.Execute(x => x.GetChapterInfo(id, title));
                     case Translator.BoxNovelDotCom:
-                        return DataStore.BoxNovel.Execute((Expression<System.Func<IBoxNovelController, W_WorldData>>)(x => x.GetChapterInfo(id, title)));
+                        return DataStore.BoxNovel.Execute(x => x.GetChapterInfo(id, title));
                     case Translator.NovelOver:
-                        return DataStore.NovelOver.Execute((Expression<System.Func<INovelOverController, W_WorldData>>)(x => x.GetChapterInfo(id, title)));
+                        return DataStore.NovelOver.Execute(x => x.GetChapterInfo(id, title));
                     case Translator.FullNovelTranslator:
-                        return DataStore.IFullNovel.Execute((Expression<System.Func<IFullNovelController, W_WorldData>>)(x => x.GetChapterInfo(id, title)));
+                        return DataStore.IFullNovel.Execute(x => x.GetChapterInfo(id, title));
                     default:
-                        return DataStore.IWuxiaworldCo.Execute((Expression<System.Func<IWuxiaworldCoController, W_WorldData>>)(x => x.GetChapterInfo(id, title)));
+                        return DataStore.IWuxiaworldCo.Execute(x => x.GetChapterInfo(id, title));
                 }
             }
         }
@@ -92,15 +90,15 @@ namespace Comic.Viewer.Service
                 switch (_translator)
                 {
                     case Translator.ReadLightNovel:
-                        return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, Dictionary<string, string>>>)(x => x.GetGenres()));
+                        return DataStore.Wuxiaworld.Execute(x => x.GetGenres());
                     case Translator.BoxNovelDotCom:
-                        return DataStore.BoxNovel.Execute((Expression<System.Func<IBoxNovelController, Dictionary<string, string>>>)(x => x.GetGenres()));
+                        return DataStore.BoxNovel.Execute(x => x.GetGenres());
                     case Translator.NovelOver:
-                        return DataStore.NovelOver.Execute((Expression<System.Func<INovelOverController, Dictionary<string, string>>>)(x => x.GetGenres()));
+                        return DataStore.NovelOver.Execute(x => x.GetGenres());
                     case Translator.FullNovelTranslator:
-                        return DataStore.IFullNovel.Execute((Expression<System.Func<IFullNovelController, Dictionary<string, string>>>)(x => x.GetGenres()));
+                        return DataStore.IFullNovel.Execute(x => x.GetGenres());
                     default:
-                        return DataStore.IWuxiaworldCo.Execute((Expression<System.Func<IWuxiaworldCoController, Dictionary<string, string>>>)(x => x.GetGenres()));
+                        return DataStore.IWuxiaworldCo.Execute(x => x.GetGenres());
                 }
             }
         }
@@ -112,15 +110,15 @@ namespace Comic.Viewer.Service
                 switch (_translator)
                 {
                     case Translator.ReadLightNovel:
-                        return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, List<W_WorldData>>>)(x => x.Latest(pageNumber)));
+                        return DataStore.Wuxiaworld.Execute(x => x.Latest(pageNumber));
                     case Translator.BoxNovelDotCom:
-                        return DataStore.BoxNovel.Execute((Expression<System.Func<IBoxNovelController, List<W_WorldData>>>)(x => x.Latest(pageNumber)));
+                        return DataStore.BoxNovel.Execute(x => x.Latest(pageNumber));
                     case Translator.NovelOver:
-                        return DataStore.NovelOver.Execute((Expression<System.Func<INovelOverController, List<W_WorldData>>>)(x => x.Latest(pageNumber)));
+                        return DataStore.NovelOver.Execute(x => x.Latest(pageNumber));
                     case Translator.FullNovelTranslator:
-                        return DataStore.IFullNovel.Execute((Expression<System.Func<IFullNovelController, List<W_WorldData>>>)(x => x.Latest(pageNumber)));
+                        return DataStore.IFullNovel.Execute(x => x.Latest(pageNumber));
                     default:
-                        return DataStore.IWuxiaworldCo.Execute((Expression<System.Func<IWuxiaworldCoController, List<W_WorldData>>>)(x => x.Latest(pageNumber)));
+                        return DataStore.IWuxiaworldCo.Execute(x => x.Latest(pageNumber));
                 }
             }
         }
@@ -132,15 +130,15 @@ namespace Comic.Viewer.Service
                 switch (_translator)
                 {
                     case Translator.ReadLightNovel:
-                        return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, List<W_WorldData>>>)(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage)));
+                        return DataStore.Wuxiaworld.Execute(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage));
                     case Translator.BoxNovelDotCom:
-                        return DataStore.BoxNovel.Execute((Expression<System.Func<IBoxNovelController, List<W_WorldData>>>)(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage)));
+                        return DataStore.BoxNovel.Execute(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage));
                     case Translator.NovelOver:
-                        return DataStore.NovelOver.Execute((Expression<System.Func<INovelOverController, List<W_WorldData>>>)(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage)));
+                        return DataStore.NovelOver.Execute(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage));
                     case Translator.FullNovelTranslator:
-                        return DataStore.IFullNovel.Execute((Expression<System.Func<IFullNovelController, List<W_WorldData>>>)(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage)));
+                        return DataStore.IFullNovel.Execute(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage));
                     default:
-                        return DataStore.IWuxiaworldCo.Execute((Expression<System.Func<IWuxiaworldCoController, List<W_WorldData>>>)(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage)));
+                        return DataStore.IWuxiaworldCo.Execute(x => x.Search(w_WorldSearchFilter, pageNumber, totalPerPage));
                 }
             }
         }
@@ -149,7 +147,7 @@ namespace Comic.Viewer.Service
         {
             lock (objectLocker)
             {
-                return DataStore.Db.Execute((Expression<System.Func<IDbController, IEnumerable<W_WordDataUpdate>>>)(x => x.GetFavoritUpdates()));
+                return DataStore.Db.Execute(x => x.GetFavoritUpdates());
             }
         }
 
@@ -157,7 +155,7 @@ namespace Comic.Viewer.Service
         {
             lock (objectLocker)
             {
-                return DataStore.Db.Execute((Expression<System.Func<IDbController, Modols.Modols.ComicCollection>>)(x => x.GetComic(_translator)));
+                return DataStore.Db.Execute(x => x.GetComic(_translator));
             }
         }
 
@@ -168,15 +166,15 @@ namespace Comic.Viewer.Service
                 switch (_translator)
                 {
                     case Translator.ReadLightNovel:
-                        return DataStore.Wuxiaworld.Execute((Expression<System.Func<IWuxiaworldController, W_WordDataUpdate>>)(x => x.SerieUpdates(id, notifier)));
+                        return DataStore.Wuxiaworld.Execute(x => x.SerieUpdates(id, notifier));
                     case Translator.BoxNovelDotCom:
-                        return DataStore.BoxNovel.Execute((Expression<System.Func<IBoxNovelController, W_WordDataUpdate>>)(x => x.SerieUpdates(id, notifier)));
+                        return DataStore.BoxNovel.Execute(x => x.SerieUpdates(id, notifier));
                     case Translator.NovelOver:
-                        return DataStore.NovelOver.Execute((Expression<System.Func<INovelOverController, W_WordDataUpdate>>)(x => x.SerieUpdates(id, notifier)));
+                        return DataStore.NovelOver.Execute(x => x.SerieUpdates(id, notifier));
                     case Translator.FullNovelTranslator:
-                        return DataStore.IFullNovel.Execute((Expression<System.Func<IFullNovelController, W_WordDataUpdate>>)(x => x.SerieUpdates(id, notifier)));
+                        return DataStore.IFullNovel.Execute(x => x.SerieUpdates(id, notifier));
                     default:
-                        return DataStore.IWuxiaworldCo.Execute((Expression<System.Func<IWuxiaworldCoController, W_WordDataUpdate>>)(x => x.SerieUpdates(id, notifier)));
+                        return DataStore.IWuxiaworldCo.Execute(x => x.SerieUpdates(id, notifier));
                 }
             }
         }

@@ -1,7 +1,6 @@
 using Comic.Modols;
 using Comic.Modols.Modols.DbLibrary;
 using System;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -90,7 +89,7 @@ namespace Comic.Viewer.ViewModels
             {
                 User.DownloadCoins = User.DownloadCoins - 1;
                 Coins = (int)User.DownloadCoins;
-                DataStore.Db.Execute((Expression<Func<Modols.Interface.API.IDbController, User>>)(x => x.SaveUser(User)));
+                DataStore.Db.Execute(x => x.SaveUser(User));
             }
         }
 
@@ -98,7 +97,7 @@ namespace Comic.Viewer.ViewModels
         {
             User.DownloadCoins = User.DownloadCoins + 10;
             Coins = (int)User.DownloadCoins;
-            DataStore.Db.Execute((Expression<Func<Modols.Interface.API.IDbController, User>>)(x => x.SaveUser(User)));
+            DataStore.Db.Execute(x => x.SaveUser(User));
             OnCoinsChanged?.Invoke();
         }
     }

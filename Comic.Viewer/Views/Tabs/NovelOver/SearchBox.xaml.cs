@@ -40,7 +40,7 @@ namespace Comic.Viewer.Views.Tabs.NovelOver
                 });
             });
 
-            dataGrid.OnLastItemViewd += (object sender, EventArgs o) =>
+            dataGrid.OnLastItemViewed += (object sender, EventArgs o) =>
             {
                 item.NextPage();
             };

@@ -52,7 +52,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
             });
 
             dataGrid.ItemsSource = DataStore.AppLocalData.LocalSeries.GetItems(_translator);
-            dataGrid.OnLastItemViewd += (o, e) =>
+            dataGrid.OnLastItemViewed += (o, e) =>
             {
                 loader.IsVisible = true;
                 Helper.CreateTimer(this, () =>

@@ -14,7 +14,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
         private  double _height;
         private  double _width;
         private  PageOrientation _pageOrientation;
-        private  ReadNovelChapterModuleView w_WorldData;
+        private  ReadNovelChapterModuleView _moduleView;
 
         public ReadChapter()
         {
@@ -34,15 +34,15 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         public ReadChapter(W_WorldData data, Translator translator,int? chapter=null) : this()
         {
-            w_WorldData = new ReadNovelChapterModuleView(data, chapter,chapterContent,translator,
-                new Action<ReadNovelChapterModuleView>(w =>
+            _moduleView = new ReadNovelChapterModuleView(data, chapter,chapterContent,translator,
+                w =>
                 {
                     grdChapters.SelectedItem = w.Chapters[w.CurrentChapterIndex];
-                }));
+                });
 
-            BindingContext = w_WorldData;
+            BindingContext = _moduleView;
 
-            container.Children.Add(w_WorldData);
+            container.Children.Add(_moduleView);
         }
 
         protected override void OnSizeAllocated(double width, double height)
@@ -71,10 +71,10 @@ namespace Comic.Viewer.Views.Tabs.Shared
                     AbsoluteLayout.SetLayoutBounds(frProperty, new Rectangle(0, 1, 1, 0.4));
                     AbsoluteLayout.SetLayoutFlags(frProperty, AbsoluteLayoutFlags.All);
                 }
-                AbsoluteLayout.SetLayoutBounds(w_WorldData ,new Rectangle(0.5, 0.5, -1, -1));
-                AbsoluteLayout.SetLayoutFlags(w_WorldData, AbsoluteLayoutFlags.PositionProportional);
+                AbsoluteLayout.SetLayoutBounds(_moduleView ,new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+                AbsoluteLayout.SetLayoutFlags(_moduleView, AbsoluteLayoutFlags.PositionProportional);
 
-                AbsoluteLayout.SetLayoutBounds(frmReward, new Rectangle(0.5, 0.5, -1, -1));
+                AbsoluteLayout.SetLayoutBounds(frmReward, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
                 AbsoluteLayout.SetLayoutFlags(frmReward, AbsoluteLayoutFlags.PositionProportional);
                 
                 base.OnSizeAllocated(width, height);
@@ -87,27 +87,27 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void BtnNext_Clicked(object sender, EventArgs e)
         {
-            w_WorldData.NextChapter();
+            _moduleView.NextChapter();
         }
 
         private void BtnPrev_Clicked(object sender, EventArgs e)
         {
-            w_WorldData.PrevChapter();
+            _moduleView.PrevChapter();
         }
 
-        private void Datagread_OnLastItemViewd(object sender, EventArgs e)
+        private void DataGrid_OnLastItemViewed(object sender, EventArgs e)
         {
                 BtnNext_Clicked(null, null);
         }
 
         private void BtnZoomIn_Clicked(object sender, EventArgs e)
         {
-            w_WorldData.NativeScale += 1;
+            _moduleView.NativeScale += 1;
         }
 
         private void BtnZoomOut_Clicked(object sender, EventArgs e)
         {
-            w_WorldData.NativeScale -= 1;
+            _moduleView.NativeScale -= 1;
         }
 
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
@@ -143,15 +143,15 @@ namespace Comic.Viewer.Views.Tabs.Shared
         
         private void grdChapters_SelectedItemChanged(object sender, EventArgs e)
         {
-            w_WorldData.JumpToChapter(grdChapters.SelectedItem as ChapterRenderer);
+            _moduleView.JumpToChapter(grdChapters.SelectedItem as ChapterRenderer);
         }
 
         private void btnEarnCoins_Clicked(object sender, EventArgs e)
         {
-            DataStore.CurrentUserView.OnCoinsChanged = new Action(() =>
+            DataStore.CurrentUserView.OnCoinsChanged = () =>
             {
-                w_WorldData.Unlock();
-            });
+                _moduleView.Unlock();
+            };
             DataStore.AppSettings.RequestReward();
         }
     }
