@@ -20,13 +20,13 @@ namespace Comic.Viewer
         #region CurrentUser
         public static UserModuleView CurrentUserView = new UserModuleView();
 
-        public static void Auth(HttpRequestHeaders httpClient)
+        public static void Auth(HttpRequestHeaders headers)
         {
             using (var apiController = new APIController<IDbController>(ApiBaseUrl))
             {
                 var authData = apiController.Execute<User>(x => x.Authenticate(CurrentUserView.User.Email,
                     CurrentUserView.User.Picture));
-                httpClient.Authorization = new AuthenticationHeaderValue("Bearer", authData.Token);
+                headers.Authorization = new AuthenticationHeaderValue("Bearer", authData.Token);
             }
         }
 

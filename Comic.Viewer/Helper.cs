@@ -72,17 +72,17 @@ namespace Comic.Viewer
 
         public static string GetString(this string key) => Application.Current.Resources[key].ToString();
 
-        public static List<int> RandomIdCacher = new List<int>();
-        public static int GetRandomId()
+        public static List<int> UsedIds = new List<int>();
+        public static int GetUniqueId()
         {
-            int value = RandomIdCacher.Any() ? RandomIdCacher.Max() + 1 : 100;
+            int value = UsedIds.Any() ? UsedIds.Max() + 1 : 100;
             if (value <= 0)
             {
-                return GetRandomId();
+                return GetUniqueId();
             }
             else
             {
-                RandomIdCacher.Add(value);
+                UsedIds.Add(value);
                 return value;
             }
         }

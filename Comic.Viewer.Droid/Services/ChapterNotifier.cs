@@ -45,7 +45,7 @@ namespace Comic.Viewer.Droid.Services
                         if (update.NewChapters > 0)
                         {
                             message += $"Has {update.NewChapters} new chapter";
-                            int notificationId1 = Comic.Viewer.Helper.GetRandomId();
+                            int notificationId1 = Comic.Viewer.Helper.GetUniqueId();
                             var resultPendingIntent = PendingIntent.GetActivity(this, notificationId1, intent, PendingIntentFlags.Immutable);
                             var nbuilder = notificationHelper.GetNotification1(favorit.SerieName, message, resultPendingIntent);
                             notificationHelper.Notify(notificationId1, nbuilder);
@@ -78,7 +78,7 @@ namespace Comic.Viewer.Droid.Services
             // A restart after the process was killed has no intent and no activity: the notifications open the app.
             intent = new Intent(this, typeof(MainActivity)).AddFlags(ActivityFlags.ClearTop);
             var notificationHelper = new NotificationHelper(this);
-            int notificationId = Comic.Viewer.Helper.GetRandomId();
+            int notificationId = Comic.Viewer.Helper.GetUniqueId();
             var intent1 = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.Immutable);
             var nbuilder = notificationHelper.GetNotification1(GetString(Resource.String.app_name), "Service Started", intent1);
             if ((int)Build.VERSION.SdkInt >= 26)

@@ -10,10 +10,10 @@ namespace Comic.Viewer.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool newColor;
+            bool boolValue;
             if (value is bool)
             {
-                newColor = (bool)value;
+                boolValue = (bool)value;
             }
             else
             {
@@ -57,7 +57,7 @@ namespace Comic.Viewer.Converter
             }
             if (parameter != null)
             {
-                if (!newColor)
+                if (!boolValue)
                 {
                     return parameter.ToString().Split('|').LastOrDefault();
                 }
@@ -68,7 +68,7 @@ namespace Comic.Viewer.Converter
             }
             else
             {
-                if (!newColor)
+                if (!boolValue)
                 {
                     return "No";
                 }

@@ -100,18 +100,18 @@ namespace Comic.Viewer.ViewModels
 
       // Search and the status handler return early until this is set at the end of the
       // constructor, so building the lists and hooking their handlers never starts a search.
-      var ini = false;
+      var initialized = false;
       Search = () =>
       {
-        if (!FilterSearch || !ini) return;
+        if (!FilterSearch || !initialized) return;
         IsVisible = true;
         // Null means no status filter, which is the case for "Any" or when nothing is checked.
         // "OnGoing" maps to true and "Completed" to false.
-        bool? act = null;
+        bool? active = null;
         foreach (var state in States)
         {
-          if (state.IsChecked && state.Text == "Completed") act = false;
-          if (state.IsChecked && state.Text == "OnGoing") act = true;
+          if (state.IsChecked && state.Text == "Completed") active = false;
+          if (state.IsChecked && state.Text == "OnGoing") active = true;
         }
 
         // Genres are sent only when there is no search text, so a text search ignores checked
@@ -120,7 +120,7 @@ namespace Comic.Viewer.ViewModels
         {
           SearchTags = SearchTags.Where(x => x.IsChecked).Select(x =>(W_WorldTags) Enum.Parse(typeof(W_WorldTags),x.Text)).ToList(),
           Genres = string.IsNullOrEmpty(Text)?Genres.Where(x => x.IsChecked).Select(x => x.Name).ToList():new List<string>(),
-          Active = act,
+          Active = active,
           SearchFor = translator == Translator.ReadLightNovel? null : Text
         };
 
@@ -136,10 +136,10 @@ namespace Comic.Viewer.ViewModels
             {
               // Page 1 replaces the results and later pages append to them.
               if(page <= 1) SearchResult.Clear();
-              foreach (var v in data)
+              foreach (var novel in data)
               {
-                v.Name = v.Name.Trim();
-                SearchResult.Add(v);
+                novel.Name = novel.Name.Trim();
+                SearchResult.Add(novel);
               }
               IsVisible = false;
             });
@@ -154,17 +154,17 @@ namespace Comic.Viewer.ViewModels
       // If clearing the other states raises their CheckedChanged, this flag makes those nested
       // calls return, so one click runs only one search.
       var calculating = false;
-      System.Action<Item> action = (Item) =>
+      System.Action<Item> stateChanged = (item) =>
       {
 
-        if (calculating || !ini) return;
+        if (calculating || !initialized) return;
         PageNumber = 1;
         calculating = true;
-        if (Item.IsChecked)
+        if (item.IsChecked)
         {
           // Checking a state unchecks the rest. Unchecking leaves the others alone, so none may
           // end up checked, which filters the same as "Any".
-          States.Where(x => x.Text != Item.Text).ToList().ForEach(x =>
+          States.Where(x => x.Text != item.Text).ToList().ForEach(x =>
           {
             x.IsChecked = false;
           });
@@ -178,17 +178,17 @@ namespace Comic.Viewer.ViewModels
           {
             Text = "Any",
             IsChecked = true,
-            CheckedChanged = action
+            CheckedChanged = stateChanged
           },
           new Item
           {
             Text = "OnGoing",
-            CheckedChanged = action
+            CheckedChanged = stateChanged
           },
           new Item
           {
             Text = "Completed",
-            CheckedChanged = action
+            CheckedChanged = stateChanged
           }
       });
 
@@ -230,7 +230,7 @@ namespace Comic.Viewer.ViewModels
 
 
       SearchResult.Clear();
-      ini = true;
+      initialized = true;
       IsVisible = false;
 
     }

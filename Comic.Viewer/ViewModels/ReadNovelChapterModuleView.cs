@@ -16,13 +16,13 @@ namespace Comic.Viewer.ViewModels
 {
     public class ReadNovelChapterModuleView : LoaderIndicator
     {
-        private Modols.Translator _translator;
+        private Translator _translator;
 
         #region Properties
         public ClickableWebView WebView { get; }
-        public Modols.Modols.W_WorldData W_WorldData
+        public W_WorldData W_WorldData
         {
-            get { return (Modols.Modols.W_WorldData)GetValue(W_WorldDataProperty); }
+            get { return (W_WorldData)GetValue(W_WorldDataProperty); }
             set { SetValue(W_WorldDataProperty, value); }
         }
 
@@ -88,7 +88,7 @@ namespace Comic.Viewer.ViewModels
             set { SetValue(AdsViewProperty, value); }
         }
         #endregion
-        private static readonly BindableProperty W_WorldDataProperty = BindableProperty.Create("W_WorldData", typeof(Modols.Modols.W_WorldData), typeof(ReadNovelChapterModuleView), null);
+        private static readonly BindableProperty W_WorldDataProperty = BindableProperty.Create("W_WorldData", typeof(W_WorldData), typeof(ReadNovelChapterModuleView), null);
         private static readonly BindableProperty BackColorProperty = BindableProperty.Create("BackColor", typeof(string), typeof(ReadNovelChapterModuleView), "White", propertyChanging: BackColorPropertyChanged);
         private static readonly BindableProperty CurrentChapterIndexProperty = BindableProperty.Create("CurrentChapterIndex", typeof(int), typeof(ReadNovelChapterModuleView), -1, propertyChanged: CurrentChapterIndexPropertyChanged);
         private static readonly BindableProperty ProgressProperty = BindableProperty.Create("Progress", typeof(double), typeof(ReadNovelChapterModuleView), null, propertyChanged: ProgressPropertyChanged);
@@ -216,15 +216,15 @@ namespace Comic.Viewer.ViewModels
             m.HasNext = (m.CurrentChapterIndex + 1) < m.W_WorldData.Chapters.Count;
             m.HasPrev = (m.CurrentChapterIndex - 1) >= 0;
             m.CurrentChapter = m.W_WorldData.Chapters[m.CurrentChapterIndex];
-            ChapterSettings currentChapterSetings = null;
+            ChapterSettings currentChapterSettings = null;
             m.ChapterPresenter = true;
             m.InternalUpdate = false;
             Task.Run(async () =>
             {
                 try
                 {
-                    currentChapterSetings = m.Serie.Chapters[m.CurrentChapterIndex];
-                    m.Serie.ScrollY = currentChapterSetings.ScrollY >= StartY ? currentChapterSetings.ScrollY : StartY;
+                    currentChapterSettings = m.Serie.Chapters[m.CurrentChapterIndex];
+                    m.Serie.ScrollY = currentChapterSettings.ScrollY >= StartY ? currentChapterSettings.ScrollY : StartY;
                     var source = Helper.GetWrapper(m.Serie.Translator).GetChapterContent(m.CurrentChapter.Id);
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -299,7 +299,7 @@ namespace Comic.Viewer.ViewModels
             }
             if (W_WorldData.Chapters.Count > Serie.Chapters.Count)
             {
-                var allSChap = Serie.Chapters?.Any() ?? false;
+                var hadChapters = Serie.Chapters?.Any() ?? false;
                 for (int i = Serie.Chapters.Count(); i < W_WorldData.Chapters.Count(); i++)
                 {
                     var c = W_WorldData.Chapters[i];
@@ -308,12 +308,11 @@ namespace Comic.Viewer.ViewModels
                         Chapter = c.Id,
                         Title = c.Name,
                         Serie_Id = Serie.Id,
-                        IsNewAdded = allSChap
+                        IsNewAdded = hadChapters
                     });
                 }
                 Serie = DataStore.Db.Execute<Serie>(x => x.SaveSerie(Serie));
             }
-            var chap = W_WorldData.Chapters[index.Value];
             var sChap = Serie.Chapters[index.Value];
             if (!sChap.Unlocked)
             {
@@ -322,7 +321,6 @@ namespace Comic.Viewer.ViewModels
                     DataStore.CurrentUserView.Unlock();
                     sChap.Completed = true;
                     sChap.IsNewAdded = false;
-                    sChap.Unlocked = false;
                     sChap.Unlocked = true;
                     var chapterRenderer = Chapters[index.Value];
                     chapterRenderer.IsLocked = false;
@@ -359,7 +357,7 @@ namespace Comic.Viewer.ViewModels
         private int? TempIndex;
         #endregion
 
-        public ReadNovelChapterModuleView(Modols.Modols.W_WorldData noveldata, int? chapter, ClickableWebView webView, Modols.Translator translator, Action<ReadNovelChapterModuleView> onChange = null)
+        public ReadNovelChapterModuleView(W_WorldData noveldata, int? chapter, ClickableWebView webView, Translator translator, Action<ReadNovelChapterModuleView> onChange = null)
         {
             _translator = translator;
             WebView = webView;
@@ -461,7 +459,7 @@ namespace Comic.Viewer.ViewModels
             });
 
             DataStore.CurrentUserView.User.LastReadedWuxiaworld = Serie.Id;
-            DataStore.CurrentUserView.LastReadRead?.Load(Serie);
+            DataStore.CurrentUserView.LastRead?.Load(Serie);
             DataStore.Db.ExecuteAsync<User>(x => x.SaveUser(DataStore.CurrentUserView.User));
         }
     }

@@ -20,7 +20,7 @@ namespace Comic.Viewer.ViewModels
             defaultValue: true,
             defaultBindingMode: BindingMode.OneWay);
 
-        private static readonly BindableProperty LastReadReadProperty = BindableProperty.Create(propertyName: "LastReadRead",
+        private static readonly BindableProperty LastReadProperty = BindableProperty.Create(propertyName: "LastRead",
            returnType: typeof(LastReadModuleView),
            declaringType: typeof(UserModuleView),
            defaultValue: new LastReadModuleView(),
@@ -28,7 +28,7 @@ namespace Comic.Viewer.ViewModels
 
         public Action OnCoinsChanged;
 
-        private static readonly BindableProperty CoinsReadProperty = BindableProperty.Create(propertyName: "Coins",
+        private static readonly BindableProperty CoinsProperty = BindableProperty.Create(propertyName: "Coins",
          returnType: typeof(int),
          declaringType: typeof(UserModuleView),
          defaultValue: default(int),
@@ -36,8 +36,8 @@ namespace Comic.Viewer.ViewModels
 
         public int Coins
         {
-            get { return (int)GetValue(CoinsReadProperty); }
-            private set { SetValue(CoinsReadProperty, value); }
+            get { return (int)GetValue(CoinsProperty); }
+            private set { SetValue(CoinsProperty, value); }
         }
 
         public bool LogInForm
@@ -52,10 +52,10 @@ namespace Comic.Viewer.ViewModels
             private set { SetValue(UserProperty, value); }
         }
 
-        public LastReadModuleView LastReadRead
+        public LastReadModuleView LastRead
         {
-            get { return (LastReadModuleView)GetValue(LastReadReadProperty); }
-            private set { SetValue(LastReadReadProperty, value); }
+            get { return (LastReadModuleView)GetValue(LastReadProperty); }
+            private set { SetValue(LastReadProperty, value); }
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace Comic.Viewer.ViewModels
                 {
                     if (user.LastReadedWuxiaworld.HasValue)
                     {
-                        LastReadRead.Load(user.LastReadedWuxiaworld);
+                        LastRead.Load(user.LastReadedWuxiaworld);
                     }
                 });
                 Coins = (int)user.DownloadCoins;

@@ -28,13 +28,13 @@ namespace Comic.Viewer.Views
             Source.Items.Add("Source Five");
             tabHost.SelectedIndex = 0;
 
-            DataStore.AppSettings.OnLoginComplete = new Action<User, string>((user, error) =>
+            DataStore.AppSettings.OnLoginComplete = (user, error) =>
             {
                 if (user == null)
                     Device.BeginInvokeOnMainThread(() => DataStore.AppSettings.OnLoginClick());
                 else
                     Device.BeginInvokeOnMainThread(() => Databind());
-            });
+            };
             DataStore.AppSettings.OnLoginClick();
         }
 
@@ -112,7 +112,7 @@ namespace Comic.Viewer.Views
                     }
             }
 
-            if ((refreshSearch || !SearchContainer.Children.Any()))
+            if (refreshSearch || !SearchContainer.Children.Any())
             {
                 SearchContainer.Children.Clear();
                 if (DataStore.CurrentUserView.User.SourceSelector != null)
@@ -145,8 +145,8 @@ namespace Comic.Viewer.Views
             {
                 try
                 {
-                    W_WorldData model = Helper.GetWrapper(DataStore.CurrentUserView.LastReadRead.Serie.Translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
-                    Tabs.Shared.ReadChapter reader = new Tabs.Shared.ReadChapter(model, DataStore.CurrentUserView.LastReadRead.Serie.Translator, null);
+                    W_WorldData model = Helper.GetWrapper(DataStore.CurrentUserView.LastRead.Serie.Translator).GetChapterInfo(DataStore.CurrentUserView.LastRead.Serie.Query, DataStore.CurrentUserView.LastRead.Serie.SerieName);
+                    Tabs.Shared.ReadChapter reader = new Tabs.Shared.ReadChapter(model, DataStore.CurrentUserView.LastRead.Serie.Translator, null);
 
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -48,14 +48,14 @@ namespace Comic.Viewer.Views.Tabs.NovelOver
 
         private void dataGrid_SelectedItemChanged(object sender, EventArgs e)
         {
-            W_WorldData x = (sender as Controllers.PagedCollectionView).SelectedItem as W_WorldData;
+            W_WorldData novel = (sender as Controllers.PagedCollectionView).SelectedItem as W_WorldData;
             item.IsVisible = true;
 
             Task.Run(async () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Shared.Detalj(x, _translator));
+                    Navigation.PushAsync(new Shared.Detalj(novel, _translator));
                     item.IsVisible = false;
                 });
             });

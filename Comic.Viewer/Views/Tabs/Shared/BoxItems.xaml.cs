@@ -12,8 +12,8 @@ using Comic.Viewer.Controllers;
 
 namespace Comic.Viewer.Views.Tabs.Shared
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
-    [XamlView(XamlType.Update, new Modols.Translator[] { Modols.Translator.BoxNovelDotCom, Modols.Translator.NoveLive, Modols.Translator.NovelOver, Modols.Translator.FullNovelTranslator })]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [XamlView(XamlType.Update, Translator.BoxNovelDotCom, Translator.NoveLive, Translator.NovelOver, Translator.FullNovelTranslator)]
     public partial class BoxItems : ContentView
     {
         public string Header
@@ -26,9 +26,9 @@ namespace Comic.Viewer.Views.Tabs.Shared
             }
         }
 
-        private Modols.Translator _translator;
+        private Translator _translator;
         private int _pageNumber = 1;
-        public BoxItems(Modols.Translator translator)
+        public BoxItems(Translator translator)
         {
             _translator = translator;
             Helper.LoadValueConverters(this);
@@ -68,14 +68,14 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void DataGrid_SelectedItemChanged(object sender, EventArgs e)
         {
-            var header = dataGrid.SelectedItem as Modols.Modols.W_WorldData;
+            var novel = dataGrid.SelectedItem as W_WorldData;
             loader.IsVisible = true;
 
             Helper.CreateTimer(this, () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Detalj(header, _translator));
+                    Navigation.PushAsync(new Detalj(novel, _translator));
                     loader.IsVisible = false;
                     Helper.ClearTimer(this);
                 });
@@ -88,14 +88,14 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void ClickableWebView_Clicked(object sender, ClickEventArgs e)
         {
-            Modols.Modols.W_WorldData header = ((sender as ClickableWebView).Parent as Grid).BindingContext as Modols.Modols.W_WorldData;
+            W_WorldData novel = ((sender as ClickableWebView).Parent as Grid).BindingContext as W_WorldData;
             loader.IsVisible = true;
 
             Helper.CreateTimer(this, () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Detalj(header, _translator));
+                    Navigation.PushAsync(new Detalj(novel, _translator));
                     loader.IsVisible = false;
                     Helper.ClearTimer(this);
                 });
@@ -107,10 +107,10 @@ namespace Comic.Viewer.Views.Tabs.Shared
             loader.IsVisible = true;
             Task.Run(async () =>
             {
-                var d = Helper.GetWrapper(_translator).GetChapterInfo(DataStore.CurrentUserView.LastReadRead.Serie.Query, DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
+                var novel = Helper.GetWrapper(_translator).GetChapterInfo(DataStore.CurrentUserView.LastRead.Serie.Query, DataStore.CurrentUserView.LastRead.Serie.SerieName);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new ReadChapter(d, _translator));
+                    Navigation.PushAsync(new ReadChapter(novel, _translator));
                     loader.IsVisible = false;
                 });
             });
@@ -118,14 +118,14 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void ClickableHtmlLabel_OnClicked(ClickableHtmlLabel obj)
         {
-            var header = (obj).BindingContext as Modols.Modols.W_WorldData;
+            var novel = obj.BindingContext as W_WorldData;
             loader.IsVisible = true;
 
             Helper.CreateTimer(this, () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Detalj(header, _translator));
+                    Navigation.PushAsync(new Detalj(novel, _translator));
 
                     loader.IsVisible = false;
                     Helper.ClearTimer(this);

@@ -15,7 +15,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
     public partial class Detalj : ContentPage
     {
         NovelDetaljModuleView _item;
-        public Detalj(W_WorldData oid, Translator translator)
+        public Detalj(W_WorldData novel, Translator translator)
         {
             Helper.LoadValueConverters(this);
             InitializeComponent();
@@ -27,7 +27,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
             {
                 try
                 {
-                    _item = new NovelDetaljModuleView(Helper.GetWrapper(translator).GetChapterInfo(oid.QueryName, oid.Name),
+                    _item = new NovelDetaljModuleView(Helper.GetWrapper(translator).GetChapterInfo(novel.QueryName, novel.Name),
                         translator);
 
                     Device.BeginInvokeOnMainThread(() =>

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Comic.Modols.Modols.DbLibrary;
-
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -38,7 +36,7 @@ namespace Comic.Viewer.Views.Tabs.Shared
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var view = new Detalj((item.Serie as UserFavorit).Serie);
+                    var view = new Detalj(item.Serie);
                     Navigation.PushAsync(view);
                     loader.IsVisible = false;
                 });
@@ -51,10 +49,10 @@ namespace Comic.Viewer.Views.Tabs.Shared
             loader.IsVisible = true;
             Task.Run(async () =>
             {
-                var info = Helper.GetWrapper((item.Serie as UserFavorit).Translator).GetChapterInfo((item.Serie as UserFavorit).Query, (item.Serie as UserFavorit).SerieName);
+                var info = Helper.GetWrapper(item.Serie.Translator).GetChapterInfo(item.Serie.Query, item.Serie.SerieName);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Helper.Reader(Navigation, info, (item.Serie as UserFavorit).Translator);
+                    Helper.Reader(Navigation, info, item.Serie.Translator);
                     loader.IsVisible = false;
                 });
             });

@@ -52,13 +52,13 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void DataGrid_SelectedItemChanged(object sender, EventArgs e)
         {
-            var wrap = dataGrid.SelectedItem as W_WorldData;
+            var novel = dataGrid.SelectedItem as W_WorldData;
             loader.IsVisible = true;
             Helper.CreateTimer(this, () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Detalj(wrap, _translator));
+                    Navigation.PushAsync(new Detalj(novel, _translator));
                     loader.IsVisible = false;
                     Helper.ClearTimer(this);
                 });
@@ -71,13 +71,13 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void ClickableWebView_Clicked(object sender, ClickEventArgs e)
         {
-            var wrap = ((sender as ClickableWebView).Parent).BindingContext as W_WorldData;
+            var novel = (sender as ClickableWebView).Parent.BindingContext as W_WorldData;
             loader.IsVisible = true;
             Helper.CreateTimer(this, () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Detalj(wrap, _translator));
+                    Navigation.PushAsync(new Detalj(novel, _translator));
                     loader.IsVisible = false;
                     Helper.ClearTimer(this);
                 });
@@ -89,13 +89,13 @@ namespace Comic.Viewer.Views.Tabs.Shared
             loader.IsVisible = true;
             Task.Run(async () =>
             {
-                var chapter =
+                var novel =
                     Helper.GetWrapper(_translator).GetChapterInfo(
-                        DataStore.CurrentUserView.LastReadRead.Serie.Query,
-                        DataStore.CurrentUserView.LastReadRead.Serie.SerieName);
+                        DataStore.CurrentUserView.LastRead.Serie.Query,
+                        DataStore.CurrentUserView.LastRead.Serie.SerieName);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new ReadChapter(chapter, _translator));
+                    Navigation.PushAsync(new ReadChapter(novel, _translator));
                     loader.IsVisible = false;
                 });
             });
@@ -103,13 +103,13 @@ namespace Comic.Viewer.Views.Tabs.Shared
 
         private void ClickableHtmlLabel_OnClicked(ClickableHtmlLabel obj)
         {
-            var wrap = (obj.BindingContext as W_WorldData);
+            var novel = obj.BindingContext as W_WorldData;
             loader.IsVisible = true;
             Helper.CreateTimer(this, () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Detalj(wrap, _translator));
+                    Navigation.PushAsync(new Detalj(novel, _translator));
                     loader.IsVisible = false;
                     Helper.ClearTimer(this);
                 });

@@ -1,5 +1,6 @@
 using Comic.Modols;
 using Comic.Modols.Attributes;
+using Comic.Modols.Modols;
 using Comic.Viewer.Controllers;
 using Comic.Viewer.ViewModels;
 using System;
@@ -14,9 +15,9 @@ namespace Comic.Viewer.Views.Tabs.W_World
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchDetalj : ContentView
     {
-        Comic.Viewer.ViewModels.NovelSearchModuleView item;
-        Modols.Translator _translator;
-        public SearchDetalj(Modols.Translator translator)
+        NovelSearchModuleView item;
+        Translator _translator;
+        public SearchDetalj(Translator translator)
         {
             _translator = translator;
             Helper.LoadValueConverters(this);
@@ -46,8 +47,8 @@ namespace Comic.Viewer.Views.Tabs.W_World
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Comic.Modols.Modols.W_WorldData i = gridTextSearch.SelectedItem as Comic.Modols.Modols.W_WorldData;
-                    Navigation.PushAsync(new Shared.Detalj(i, _translator));
+                    W_WorldData novel = gridTextSearch.SelectedItem as W_WorldData;
+                    Navigation.PushAsync(new Shared.Detalj(novel, _translator));
                     item.IsVisible = false;
                 });
             });
@@ -55,13 +56,13 @@ namespace Comic.Viewer.Views.Tabs.W_World
 
         private void DataGrid_SelectedItemChanged(object sender, EventArgs e)
         {
-            var x = (sender as PagedCollectionView).SelectedItem as Comic.Modols.Modols.W_WorldData;
+            var novel = (sender as PagedCollectionView).SelectedItem as W_WorldData;
             item.IsVisible = true;
             Task.Run(async () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Shared.Detalj(x, _translator));
+                    Navigation.PushAsync(new Shared.Detalj(novel, _translator));
                     item.IsVisible = false;
                 });
             });
@@ -69,13 +70,13 @@ namespace Comic.Viewer.Views.Tabs.W_World
 
         private void ClickableHtmlLabel_OnClicked(ClickableHtmlLabel obj)
         {
-            var x = obj.BindingContext as Comic.Modols.Modols.W_WorldData;
+            var novel = obj.BindingContext as W_WorldData;
             item.IsVisible = true;
             Task.Run(async () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Navigation.PushAsync(new Shared.Detalj(x, _translator));
+                    Navigation.PushAsync(new Shared.Detalj(novel, _translator));
                     item.IsVisible = false;
                 });
             });

@@ -32,9 +32,9 @@ namespace Comic.Viewer.Models
             }
         }
 
-        public void Load(Translator translator, ComicCollection dataStartCollections)
+        public void Load(Translator translator, ComicCollection comicCollection)
         {
-            foreach (var entity in dataStartCollections.Data)
+            foreach (var entity in comicCollection.Data)
             {
                 Data[translator].Add(entity);
             }
