@@ -20,7 +20,7 @@ namespace Comic.Viewer.Droid
             }
         }
 
-        public NotificationCompat.Builder GetNotification1(string title, string body, PendingIntent pendingIntent)
+        public NotificationCompat.Builder GetNotification(string title, string body, PendingIntent pendingIntent)
         {
             return new NotificationCompat.Builder(_context, ChannelId)
                 .SetSmallIcon(Android.Resource.Drawable.IcDialogInfo)

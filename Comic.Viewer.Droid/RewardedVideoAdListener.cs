@@ -88,7 +88,7 @@ namespace Comic.Viewer.Droid
     }
     public class Settings : IMainActivity
     {
-        private readonly Android.Content.Context _context;
+        private readonly Context _context;
         protected InterstitialAd interstitialAd;
         public string BannerAdd { get; set; }
         private const int RC_SIGN_IN = 9001;
@@ -103,19 +103,19 @@ namespace Comic.Viewer.Droid
         public Logger Logger { get; }
         public string InterstitialId { get; set; }
 
-        public Settings(Android.Content.Context context)
+        public Settings(Context context)
         {
             _context = context;
             GoogleSignInOptions signInOption = new GoogleSignInOptions.Builder(GoogleSignInOptions.DefaultSignIn)
                 .RequestEmail().Build();
 
             _googleApiClient = new GoogleApiClient.Builder(_context)
-                .AddApi(Android.Gms.Auth.Api.Auth.GOOGLE_SIGN_IN_API, signInOption)
-                .AddScope(new Android.Gms.Common.Apis.Scope("profile"))
+                .AddApi(Auth.GOOGLE_SIGN_IN_API, signInOption)
+                .AddScope(new Scope("profile"))
                 .Build();
 
-            Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = _context as Android.App.Activity;
-            UserDialogs.Init(context as Android.App.Activity);
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = _context as Activity;
+            UserDialogs.Init(context as Activity);
             var path = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments).ToString();
             DatabaseDirectory = Path.Combine(path, "NovelLator");
 
@@ -124,8 +124,7 @@ namespace Comic.Viewer.Droid
         public void FullScrean()
         {
             View decorView = (_context as MainActivity).Window.DecorView;
-            int uiOptions = (int)decorView.SystemUiVisibility;
-            int newUiOptions = (int)uiOptions;
+            int newUiOptions = (int)decorView.SystemUiVisibility;
             newUiOptions |= (int)SystemUiFlags.LowProfile;
             newUiOptions |= (int)SystemUiFlags.Fullscreen;
             newUiOptions |= (int)SystemUiFlags.HideNavigation;
@@ -169,7 +168,7 @@ namespace Comic.Viewer.Droid
             }
             else
             {
-                Android.Widget.Toast.MakeText(_context, "An error occured, and you could not loggin, please try agen", ToastLength.Long)
+                Toast.MakeText(_context, "An error occured, and you could not loggin, please try agen", ToastLength.Long)
                     .Show();
 
                 OnLoginComplete?.Invoke(null, "An error occured!");
@@ -177,13 +176,13 @@ namespace Comic.Viewer.Droid
 
         }
 
-        internal void OnActivityResult(int requestCode, Android.App.Result resultCode, Android.Content.Intent data)
+        internal void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             InAppBillingImplementation.HandleActivityResult(requestCode, resultCode, data);
             if (requestCode == RC_SIGN_IN)
             {
 
-                GoogleSignInResult result = Android.Gms.Auth.Api.Auth.GoogleSignInApi.GetSignInResultFromIntent(data);
+                GoogleSignInResult result = Auth.GoogleSignInApi.GetSignInResultFromIntent(data);
                 OnAuthCompleted(result);
             }
         }
@@ -195,7 +194,7 @@ namespace Comic.Viewer.Droid
                 OnLoginComplete?.Invoke(DataStore.CurrentUserView.User, string.Empty);
                 return;
             }
-            Intent signInIntent = Android.Gms.Auth.Api.Auth.GoogleSignInApi.GetSignInIntent(_googleApiClient);
+            Intent signInIntent = Auth.GoogleSignInApi.GetSignInIntent(_googleApiClient);
             (_context as MainActivity).StartActivityForResult(signInIntent, RC_SIGN_IN);
             _googleApiClient.Connect();
         }

@@ -37,18 +37,18 @@ namespace Comic.Viewer.Droid.Services
                 // A failed check (the server out of reach, say) waits for the next one.
                 try
                 {
-                    var database = DataStore.Db.Execute(x => x.GetFavorits());
-                    foreach (Serie favorit in database)
+                    var favorits = DataStore.Db.Execute(x => x.GetFavorits());
+                    foreach (Serie favorit in favorits)
                     {
                         var update = favorit.Translator.GetWrapper().SerieUpdates(favorit.Query, true);
                         string message = "";
                         if (update.NewChapters > 0)
                         {
                             message += $"Has {update.NewChapters} new chapter";
-                            int notificationId1 = Comic.Viewer.Helper.GetUniqueId();
-                            var resultPendingIntent = PendingIntent.GetActivity(this, notificationId1, intent, PendingIntentFlags.Immutable);
-                            var nbuilder = notificationHelper.GetNotification1(favorit.SerieName, message, resultPendingIntent);
-                            notificationHelper.Notify(notificationId1, nbuilder);
+                            int notificationId = Comic.Viewer.Helper.GetUniqueId();
+                            var resultPendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.Immutable);
+                            var builder = notificationHelper.GetNotification(favorit.SerieName, message, resultPendingIntent);
+                            notificationHelper.Notify(notificationId, builder);
                             DataStore.Db.Execute(x => x.UpdateChapter(update.Serie));
                             foreach (var serie in DataStore.AppLocalData.LocalSeries.FavoritNovels)
                             {
@@ -79,11 +79,11 @@ namespace Comic.Viewer.Droid.Services
             intent = new Intent(this, typeof(MainActivity)).AddFlags(ActivityFlags.ClearTop);
             var notificationHelper = new NotificationHelper(this);
             int notificationId = Comic.Viewer.Helper.GetUniqueId();
-            var intent1 = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.Immutable);
-            var nbuilder = notificationHelper.GetNotification1(GetString(Resource.String.app_name), "Service Started", intent1);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            var pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.Immutable);
+            var builder = notificationHelper.GetNotification(GetString(Resource.String.app_name), "Service Started", pendingIntent);
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                this.StartForeground(notificationId, nbuilder.Build());
+                this.StartForeground(notificationId, builder.Build());
             }
             Task.Run(async () => ReadFavorit(intent));
             return StartCommandResult.Sticky;
