@@ -42,12 +42,12 @@ namespace Comic.Modols.Novel_Translator
             Genres.Add("Top", "top");
         }
 
-        public List<W_WorldData> Search(string quary, int pageNumber = 1)
+        public List<W_WorldData> Search(string query, int pageNumber = 1)
         {
             var result = new List<W_WorldData>();
-            var url = $"{MobileBaseUrl}/SearchBook.aspx?keyword={Uri.EscapeDataString(quary)}&page={pageNumber}";
-            var responce = _client.Execute(a => a.HtmlSearch(url));
-            var doc = Actions.ParseHtml(responce);
+            var url = $"{MobileBaseUrl}/SearchBook.aspx?keyword={Uri.EscapeDataString(query)}&page={pageNumber}";
+            var response = _client.Execute(a => a.HtmlSearch(url));
+            var doc = Actions.ParseHtml(response);
             var divs = doc.QuerySelectorAll(".mybook > div");
             if (divs == null) return result;
             foreach (AngleSharp.Dom.IElement div in divs)
@@ -63,24 +63,24 @@ namespace Comic.Modols.Novel_Translator
             return result;
         }
 
-        public List<W_WorldData> GenricSearch(string genric)
+        public List<W_WorldData> GenricSearch(string genre)
         {
             lock (Actions.Locker)
             {
-                var url = $"{BaseUrl}/{genric}/?";
+                var url = $"{BaseUrl}/{genre}/?";
                 var result = new List<W_WorldData>();
-                var responce = _client.Execute(x => x.Search(url));
-                var doc = Actions.ParseHtml(responce).GetElementById("newscontent") ?? Actions.ParseHtml(responce).GetElementsByClassName("novelslist2").FirstOrDefault();
+                var response = _client.Execute(x => x.Search(url));
+                var doc = Actions.ParseHtml(response).GetElementById("newscontent") ?? Actions.ParseHtml(response).GetElementsByClassName("novelslist2").FirstOrDefault();
                 var li = doc.GetElementsByTagName("li");
                 if (li == null) return result;
-                foreach (var anchor in li)
+                foreach (var row in li)
                 {
-                    if (anchor.QuerySelector(".s2 >a") == null) continue;
+                    if (row.QuerySelector(".s2 >a") == null) continue;
                     result.Add(new W_WorldData()
                     {
-                        Cover = BaseUrl + "/BookFiles/BookImages/" + anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
-                        Name = anchor.QuerySelector(".s2 >a").TextContent.Trim(),
-                        QueryName = anchor.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
+                        Cover = BaseUrl + "/BookFiles/BookImages/" + row.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                        Name = row.QuerySelector(".s2 >a").TextContent.Trim(),
+                        QueryName = row.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
                     });
                 }
                 return result;
@@ -95,15 +95,15 @@ namespace Comic.Modols.Novel_Translator
                 foreach (var id in queryName)
                 {
                     var url = $"{BaseUrl}/{id}/?";
-                    var responce = Actions.ParseHtml(_client.Execute(x => x.Info(url)));
-                    var box = responce.GetElementsByClassName("box_con").FirstOrDefault();
+                    var doc = Actions.ParseHtml(_client.Execute(x => x.Info(url)));
+                    var box = doc.GetElementsByClassName("box_con").FirstOrDefault();
                     var data = new W_WorldData()
                     {
-                        Name = responce.QuerySelector("h1").TextContent.Replace("\t", "").Replace("\n", "").Trim(),
+                        Name = doc.QuerySelector("h1").TextContent.Replace("\t", "").Replace("\n", "").Trim(),
                         Cover = BaseUrl + "/BookFiles/BookImages/" + id + ".jpg",
                         QueryName = id,
                         Description = box.QuerySelector("#intro")?.InnerHtml,
-                        Chapters = queryName.Count() > 1 ? new List<Chapter>() : responce.QuerySelectorAll(".box_con dd a").Select(x => new Chapter()
+                        Chapters = queryName.Count() > 1 ? new List<Chapter>() : doc.QuerySelectorAll(".box_con dd a").Select(x => new Chapter()
                         {
                             Name = x.TextContent.Replace("\t", "").Replace("\n", "").Trim(),
                             ChapterUrl = BaseUrl + "/" + id + "/" + x.GetAttribute("href"),
@@ -137,17 +137,17 @@ namespace Comic.Modols.Novel_Translator
                 var result = new List<W_WorldData>();
                 // The home page holds all the latest novels: there is no next page.
                 if (pageNumber > 1) return result;
-                var responce = _client.Execute(x => x.Latest());
-                var doc = Actions.ParseHtml(responce).GetElementById("newscontent").GetElementsByTagName("li");
-                if (doc == null) return result;
-                foreach (var div in doc)
+                var response = _client.Execute(x => x.Latest());
+                var li = Actions.ParseHtml(response).GetElementById("newscontent").GetElementsByTagName("li");
+                if (li == null) return result;
+                foreach (var row in li)
                 {
-                    if (div.QuerySelector(".s2 >a") == null) continue;
+                    if (row.QuerySelector(".s2 >a") == null) continue;
                     result.Add(new W_WorldData()
                     {
-                        Cover = BaseUrl + "/BookFiles/BookImages/" + div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
-                        Name = div.QuerySelector(".s2 >a").TextContent.Trim(),
-                        QueryName = div.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
+                        Cover = BaseUrl + "/BookFiles/BookImages/" + row.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/') + ".jpg",
+                        Name = row.QuerySelector(".s2 >a").TextContent.Trim(),
+                        QueryName = row.QuerySelector(".s2 >a").GetAttribute("href").TrimEnd('/').TrimStart('/')
                     });
                 }
                 return result;
