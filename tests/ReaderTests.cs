@@ -3,8 +3,8 @@ using Xunit;
 
 namespace Comic.Tests
 {
-    /// <summary>Jobs 9 to 13: reading, the reader's look, coins, continue reading, ads.</summary>
-    public class ReaderJobs
+    /// <summary>Reading, the reader's look, coins, continue reading, ads.</summary>
+    public class ReaderTests
     {
         /// <summary>Opens the reader on the first chapter of Source Five's novel at index.</summary>
         private static DeviceSession Read(string account, int index, string chapter)
@@ -107,9 +107,9 @@ namespace Comic.Tests
         }
     }
 
-    /// <summary>Jobs that wait out the app's own long timers: each alone in its collection, beside the others.</summary>
+    /// <summary>Tests that wait out the app's own long timers: each alone in its collection, beside the others.</summary>
     [Collection("interstitial")]
-    public class InterstitialJob
+    public class InterstitialTests
     {
         [Fact]
         public void Interstitial_ShowsForNonPremiumUsers()
@@ -120,7 +120,7 @@ namespace Comic.Tests
     }
 
     [Collection("notifier")]
-    public class NotifierJob
+    public class NotifierTests
     {
         [Fact]
         public void ChapterNotifier_TellsOfNewChaptersOfFavourites_AndStoresThem()

@@ -1,11 +1,10 @@
-using System.Text.RegularExpressions;
 using Comic.Modols;
 using Xunit;
 
 namespace Comic.Tests
 {
-    /// <summary>Jobs 1 to 3 and 14: sign-in, the source picker, paging, the menu.</summary>
-    public class BrowseJobs
+    /// <summary>Sign-in, the source picker, paging, the menu.</summary>
+    public class BrowseTests
     {
         [Fact]
         public void SignIn_BlankAccountAsksAgain_AccountShowsItsCoins()
@@ -57,8 +56,8 @@ namespace Comic.Tests
         }
     }
 
-    /// <summary>Jobs 4 to 6: a novel's details, favourites.</summary>
-    public class NovelJobs
+    /// <summary>A novel's details, favourites.</summary>
+    public class NovelTests
     {
         private static DeviceSession OpenNovel(string account, int index, string name)
         {
@@ -119,8 +118,8 @@ namespace Comic.Tests
         }
     }
 
-    /// <summary>Jobs 7 and 8: the two searches.</summary>
-    public class SearchJobs
+    /// <summary>The two searches.</summary>
+    public class SearchTests
     {
         private static DeviceSession OpenSearch(string account, int source, int latest)
         {
