@@ -8,7 +8,7 @@ namespace Comic.Viewer.Models
 {
     public class AppLocalData 
     {
-        public virtual bool HasReviewd { get; set; }
+        public virtual bool HasReviewed { get; set; }
 
         public DataStartCollections LocalSeries { get; }
 
