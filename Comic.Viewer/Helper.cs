@@ -22,7 +22,7 @@ namespace Comic.Viewer
                 var xamlView = type.GetCustomAttribute<XamlView>();
                 if (xamlView != null)
                 {
-                    if ((xamlView.Translator.Any(x => x == translator)) && xamlView.XamlType == xamlType)
+                    if (xamlView.Translator.Any(x => x == translator) && xamlView.XamlType == xamlType)
                     {
                         return (ContentView)Activator.CreateInstance(type, translator);
                     }

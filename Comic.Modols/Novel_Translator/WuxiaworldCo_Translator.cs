@@ -70,8 +70,8 @@ namespace Comic.Modols.Novel_Translator
                 var url = $"{BaseUrl}/{genre}/?";
                 var result = new List<W_WorldData>();
                 var response = _client.Execute(x => x.Search(url));
-                var doc = Actions.ParseHtml(response).GetElementById("newscontent") ?? Actions.ParseHtml(response).GetElementsByClassName("novelslist2").FirstOrDefault();
-                var li = doc.GetElementsByTagName("li");
+                var list = Actions.ParseHtml(response).GetElementById("newscontent") ?? Actions.ParseHtml(response).GetElementsByClassName("novelslist2").FirstOrDefault();
+                var li = list.GetElementsByTagName("li");
                 if (li == null) return result;
                 foreach (var row in li)
                 {

@@ -8,7 +8,7 @@ namespace Comic.Viewer.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Uri.TryCreate(value as string, UriKind.Absolute, out var uri) ? Xamarin.Forms.ImageSource.FromUri(uri) : null;
+            return Uri.TryCreate(value as string, UriKind.Absolute, out var uri) ? ImageSource.FromUri(uri) : null;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -10,8 +10,8 @@ namespace Comic.Viewer.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var l = value as List<string>;
-            return (parameter ?? "").ToString() + string.Join(" ", (l ?? new List<string>()).ToArray());
+            var list = value as List<string>;
+            return (parameter ?? "").ToString() + string.Join(" ", (list ?? new List<string>()).ToArray());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

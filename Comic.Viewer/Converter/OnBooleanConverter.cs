@@ -32,7 +32,7 @@ namespace Comic.Viewer.Converter
                     }
                     else
                     {
-                        return !string.IsNullOrWhiteSpace((value as string));
+                        return !string.IsNullOrWhiteSpace(value as string);
                     }
                 }
                 if (value is int)

@@ -93,7 +93,7 @@ namespace Comic.Viewer.ViewModels
 
     public int PageNumber { get; set; } = 1;
     private Translator _translator;
-    public System.Action Search { get; }
+    public Action Search { get; }
 		public NovelSearchModuleView(Translator translator)
 		{
       _translator = translator;
@@ -154,7 +154,7 @@ namespace Comic.Viewer.ViewModels
       // If clearing the other states raises their CheckedChanged, this flag makes those nested
       // calls return, so one click runs only one search.
       var calculating = false;
-      System.Action<Item> stateChanged = (item) =>
+      Action<Item> stateChanged = (item) =>
       {
 
         if (calculating || !initialized) return;
@@ -193,7 +193,7 @@ namespace Comic.Viewer.ViewModels
       });
 
       GenresDic = Helper.GetWrapper(translator).GetGenres();
-      System.Action<Item> genresChanged = (item) =>
+      Action<Item> genresChanged = (item) =>
       {
         PageNumber = 1;
         Search();
@@ -206,7 +206,7 @@ namespace Comic.Viewer.ViewModels
         })
         .ToList());
 
-      System.Action<Item> searchTagsChanged = (item) =>
+      Action<Item> searchTagsChanged = (item) =>
       {
         PageNumber = 1;
         Search();

@@ -101,7 +101,7 @@ namespace Comic.Viewer.ViewModels
         private static readonly BindableProperty ChapterPresenterProperty = BindableProperty.Create("ChapterPresenter", typeof(bool), typeof(ReadNovelChapterModuleView));
         private static readonly BindableProperty AdsViewProperty = BindableProperty.Create("AdsView", typeof(bool), typeof(ReadNovelChapterModuleView), false);
 
-        public System.Action<ReadNovelChapterModuleView> OnChange { get; set; }
+        public Action<ReadNovelChapterModuleView> OnChange { get; set; }
 
         public async Task<ReadNovelChapterModuleView> NextChapter()
         {
@@ -216,14 +216,13 @@ namespace Comic.Viewer.ViewModels
             m.HasNext = (m.CurrentChapterIndex + 1) < m.W_WorldData.Chapters.Count;
             m.HasPrev = (m.CurrentChapterIndex - 1) >= 0;
             m.CurrentChapter = m.W_WorldData.Chapters[m.CurrentChapterIndex];
-            ChapterSettings currentChapterSettings = null;
             m.ChapterPresenter = true;
             m.InternalUpdate = false;
             Task.Run(async () =>
             {
                 try
                 {
-                    currentChapterSettings = m.Serie.Chapters[m.CurrentChapterIndex];
+                    var currentChapterSettings = m.Serie.Chapters[m.CurrentChapterIndex];
                     m.Serie.ScrollY = currentChapterSettings.ScrollY >= StartY ? currentChapterSettings.ScrollY : StartY;
                     var source = Helper.GetWrapper(m.Serie.Translator).GetChapterContent(m.CurrentChapter.Id);
                     Device.BeginInvokeOnMainThread(() =>
@@ -357,7 +356,7 @@ namespace Comic.Viewer.ViewModels
         private int? TempIndex;
         #endregion
 
-        public ReadNovelChapterModuleView(W_WorldData noveldata, int? chapter, ClickableWebView webView, Translator translator, Action<ReadNovelChapterModuleView> onChange = null)
+        public ReadNovelChapterModuleView(W_WorldData noveldata, int? chapterIndex, ClickableWebView webView, Translator translator, Action<ReadNovelChapterModuleView> onChange = null)
         {
             _translator = translator;
             WebView = webView;
@@ -446,13 +445,13 @@ namespace Comic.Viewer.ViewModels
                     });
                 }
                 OnChange = onChange;
-                if (!chapter.HasValue && Serie.CurrentChapterIndex >= W_WorldData.Chapters.Count)
+                if (!chapterIndex.HasValue && Serie.CurrentChapterIndex >= W_WorldData.Chapters.Count)
                 {
                     Unlock(0);
                 }
                 else
                 {
-                    Unlock(chapter ?? Serie.CurrentChapterIndex);
+                    Unlock(chapterIndex ?? Serie.CurrentChapterIndex);
                 }
                 NativeScale = Serie.Scale;
                 BackColor = Serie.BackColor;

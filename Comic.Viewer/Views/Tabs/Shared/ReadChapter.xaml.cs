@@ -32,9 +32,9 @@ namespace Comic.Viewer.Views.Tabs.Shared
             return base.OnBackButtonPressed();
         }
 
-        public ReadChapter(W_WorldData data, Translator translator,int? chapter=null) : this()
+        public ReadChapter(W_WorldData data, Translator translator,int? chapterIndex=null) : this()
         {
-            _moduleView = new ReadNovelChapterModuleView(data, chapter,chapterContent,translator,
+            _moduleView = new ReadNovelChapterModuleView(data, chapterIndex,chapterContent,translator,
                 w =>
                 {
                     grdChapters.SelectedItem = w.Chapters[w.CurrentChapterIndex];
